@@ -10,5 +10,10 @@ namespace Essential.Core.Services
         Application,
         FullValidation,
         Generation,
+        Transformation,
+        MsTransform,
+        Interpreter,
+        CodeGeneration,
+        COE,
 	}
 }

@@ -1,0 +1,9 @@
+namespace Essential.Core
+{
+    /// <summary>
+    /// Marks the options of a generation.
+    /// </summary>
+    public interface IGenerationSettings
+    {
+    }
+}
