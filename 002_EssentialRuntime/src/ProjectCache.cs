@@ -6,6 +6,7 @@ using System.Reflection;
 using Essential.Core;
 using Essential.Core.Services;
 using Essential.Model.Project;
+using File = System.IO.File;
 
 namespace Essential.Runtime
 {
@@ -364,10 +365,10 @@ namespace Essential.Runtime
 				if (path == "")
                     path = ".";
                 var dir = new DirectoryInfo(path);
-				// Strips the project directory plus a backslash from the full path, e.g.
+				// Strips the project directory plus a separator from the full path, e.g.
 				// C:\proj\a\m.ess with root C:\proj gives a\m.ess; a path outside the root stays
 				// absolute.
-				return file.FullName.Replace(dir.FullName + "\\", "");
+				return file.FullName.Replace(dir.FullName + Path.DirectorySeparatorChar, "");
 			}
 			else
 			{

@@ -81,5 +81,22 @@ namespace Essential.Parser
         l_comment = 701,
         c_comment = 702,
         expect_file_end = 999,
+        // the names TrxAstBuilder reads for the rules above
+        stLaDefault = DefaultMapItem,
+        FormalParams = FormalParamList,
+        DeclarationInit = Initialization,
+        ActualParams = ExpressionCommaList,
+        stLaAppend = AppendOp,
+        stLaGenOnlyOnce = GenOnlyOnce,
+        ElseStatement = ElsePart,
+        m2mRules = M2MRule,
+        m2mCosetLabel = M2MRuleLabel,
+        m2mGuard = WhereClause,
+        m2mVarList = IdCommaList,
+        m2mExprList = M2MExpressionCommaList,
+        m2mStatementList = M2MStatementList,
+        m2mElseStatement = M2MElsePart,
+        m2mActualParams = CallArguments,
+        forAllModifier = ForAllOp,
     }
 }

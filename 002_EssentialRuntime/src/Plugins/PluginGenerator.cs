@@ -10,6 +10,7 @@ using Essential.Model.Project;
 using Essential.Core.Types;
 using System.Linq;
 using System.IO;
+using File = System.IO.File;
 
 namespace Essential.Runtime.Plugins
 {    

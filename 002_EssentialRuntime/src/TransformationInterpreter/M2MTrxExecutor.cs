@@ -5,9 +5,7 @@ using System.Text;
 using Essential.Model.Trx;
 using Essential.Core;
 using Essential.Core.Naming;
-using Essential.Core.NamedObjectFactory;
 using Essential.Core.Services;
-using Essential.Composition;
 using Essential.Core.Types;
 using EL = Essential.Model.EssentialLang;
 

@@ -4,7 +4,6 @@ using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using Essential.Core;
-using Essential.Core.Logging;
 using Essential.Core.Services;
 using Essential.Model.Trx;
 

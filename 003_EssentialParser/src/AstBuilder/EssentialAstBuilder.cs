@@ -444,7 +444,7 @@ namespace Essential.Parser.AstBuilder
 			BuildSpan(cardinality, node);
 
 			cardinality.MinCard = BuildString(node.child_);
-			cardinality.MaxCard = BuildString(node.child_.next_);
+			cardinality.MaxCard = BuildString(node.child_.next_) ?? "*";
 
 			return cardinality;
 		}

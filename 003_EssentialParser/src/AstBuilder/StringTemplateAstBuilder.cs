@@ -94,12 +94,12 @@ namespace Essential.Parser.AstBuilder
             spec.Name = BuildString(node.child_);
             // The super template and the implemented interfaces are optional and are filled only
             // when their nodes are present.
-            var superTemplateNode = LocateChildNodeOfType(node, (int)EStringTemplatePegParser.SuperTemplate);
+            var superTemplateNode = LocateChildNodeOfType(node, (int)EStringTemplatePegParser.ParentGroup);
             if (superTemplateNode != null)
             {
                 spec.SuperTemplate = BuildString(superTemplateNode.child_);
             }
-            var implementationsNode = LocateChildNodeOfType(node, (int) EStringTemplatePegParser.STSpecImplementsSpecs);
+            var implementationsNode = LocateChildNodeOfType(node, (int) EStringTemplatePegParser.Implements);
             if (implementationsNode != null)
             {
                 BuildChildrenCollection(
@@ -109,8 +109,8 @@ namespace Essential.Parser.AstBuilder
             }
             // All template definitions are added before all map definitions, so Definitions does
             // not keep the interleaved source order.
-            BuildChildrenCollection(spec.Definitions, node, (int)EStringTemplatePegParser.STTemplateDefinition);
-            BuildChildrenCollection(spec.Definitions, node, (int)EStringTemplatePegParser.STMapDefinition);
+            BuildChildrenCollection(spec.Definitions, node, (int)EStringTemplatePegParser.Template);
+            BuildChildrenCollection(spec.Definitions, node, (int)EStringTemplatePegParser.Map);
             return spec;
         }
 
@@ -123,8 +123,8 @@ namespace Essential.Parser.AstBuilder
             var map = new STMap();
             BuildSpan(map, node);
             map.Name = BuildString(node.child_);
-            BuildChildrenCollection(map.MapItems, node, (int)EStringTemplatePegParser.STMapItem);
-            var defaultMapItemNode = LocateChildNodeOfType(node, (int)EStringTemplatePegParser.STMapDefaultValue);
+            BuildChildrenCollection(map.MapItems, node, (int)EStringTemplatePegParser.MapItem);
+            var defaultMapItemNode = LocateChildNodeOfType(node, (int)EStringTemplatePegParser.DefaultMapItem);
             if (defaultMapItemNode != null)
             {
                 map.DefaultValue = BuildDefaultMapItem(defaultMapItemNode);
@@ -152,12 +152,12 @@ namespace Essential.Parser.AstBuilder
         /// </summary>
         private string BuildDefaultMapItem(PegNode node)
         {
-            if (node.child_.id_ == (int)EStringTemplatePegParser.STMapValue)
+            if (node.child_.id_ == (int)EStringTemplatePegParser.StringLiteral)
             {
                 return BuildString(node.child_);
             }
 
-            if (node.child_.id_ == (int)EStringTemplatePegParser.Key)
+            if (node.child_.id_ == (int)EStringTemplatePegParser.DefaultMapItemKey)
             {
                 return "$key$";
             }
@@ -170,12 +170,12 @@ namespace Essential.Parser.AstBuilder
             var template = new STTemplate();
             BuildSpan(template, node);
             template.Name = BuildString(node.child_);
-            var templateParamsNode = LocateChildNodeOfType(node, (int)EStringTemplatePegParser.STTemplateParameters);
+            var templateParamsNode = LocateChildNodeOfType(node, (int)EStringTemplatePegParser.TemplateParams);
             if (templateParamsNode != null)
             {
                 BuildTemplateParameters(template.Parameters, templateParamsNode);
             }
-            var templateContentNode = LocateChildNodeOfType(node, (int)EStringTemplatePegParser.STTemplateContent);
+            var templateContentNode = LocateChildNodeOfType(node, (int)EStringTemplatePegParser.TemplateContent);
             BuildChildrenCollection(template.Content, templateContentNode);
             return template;
         }
@@ -266,14 +266,14 @@ namespace Essential.Parser.AstBuilder
         {
             var stApplyTemplate = new STActionApplyTemplate();
             BuildSpan(stApplyTemplate, node);
-            var propertyNode = LocateChildNodeOfType(node, (int)EStringTemplatePegParser.STPropertyExpression);
+            var propertyNode = LocateChildNodeOfType(node, (int)EStringTemplatePegParser.ModelExpression);
             if (propertyNode != null)
             {
                 stApplyTemplate.Property = BuildStExpression(propertyNode);
             }
-            var templateNode = LocateChildNodeOfType(node, (int)EStringTemplatePegParser.STExpressionReference);
+            var templateNode = LocateChildNodeOfType(node, (int)EStringTemplatePegParser.TemplateExpression);
             stApplyTemplate.Template = BuildStExpression(templateNode);
-            var paramsNode = LocateChildNodeOfType(node, (int)EStringTemplatePegParser.STParameters);
+            var paramsNode = LocateChildNodeOfType(node, (int)EStringTemplatePegParser.ListParamValue);
             if (paramsNode != null)
             {
                 BuildCustomListParamValue(stApplyTemplate.ParameterValues, paramsNode);
@@ -298,12 +298,12 @@ namespace Essential.Parser.AstBuilder
             var child = paramValues.child_;
             while (child != null)
             {
-                if (child.id_ == (int)EStringTemplatePegParser.STCustomParameterList)
+                if (child.id_ == (int)EStringTemplatePegParser.TripleDot)
                 {
                     break;
                 }
 
-                if (child.id_ == (int)EStringTemplatePegParser.STParameter)
+                if (child.id_ == (int)EStringTemplatePegParser.ParamValue)
                 {
                     var model = BuildParamValue(child);
                     col.Add(model);
@@ -369,7 +369,7 @@ namespace Essential.Parser.AstBuilder
             // A call with a parameter list is modelled as a BinaryOperator with the marker
             // operator "exec()". Left holds the callee and Right holds the argument part. Without
             // a parameter list the node is just unwrapped.
-            var hasParamValueList = LocateChildNodeOfType(node, (int)EStringTemplatePegParser.STParameterList) != null;
+            var hasParamValueList = LocateChildNodeOfType(node, (int)EStringTemplatePegParser.ListAttributeExpression) != null;
             if (hasParamValueList)
             {
                 var op = new BinaryOperator();
@@ -474,7 +474,7 @@ namespace Essential.Parser.AstBuilder
             var boolLit = new BooleanTermExpression();
             BuildSpan(boolLit, node);
             // The comparison is exact and case-sensitive. Any text other than "true" gives false.
-            boolLit.Value = BuildString(node.child_) == "true";
+            boolLit.Value = BuildString(node) == "true";
             return boolLit;
         }
 
@@ -501,7 +501,7 @@ namespace Essential.Parser.AstBuilder
             BuildSpan(numberLit, node);
             // The number is kept as source text and not parsed, so no range or format checks
             // happen here.
-            numberLit.Value = BuildString(node.child_);
+            numberLit.Value = BuildString(node);
             return numberLit;
         }
 

@@ -78,6 +78,8 @@ public class TrxAstBuilder : BaseAstBuilder {
                 return this.BuildExpression(node);
             case ETrxPegParser.M2MRuleExpression:
                 return this.BuildM2MRuleExpression(node);
+            case ETrxPegParser.CallArgument:
+                return this.BuildM2MRuleExpression(node.child_);
             default:
                 // The exception is logged before it is thrown, so an unknown node kind is both
                 // recorded and aborts the build.
@@ -729,7 +731,7 @@ public class TrxAstBuilder : BaseAstBuilder {
         this.BuildSpan( root, node );
         
         //enumerate items of the list
-        if(node.child_.id_ == (int)ETrxPegParser.TemplatedStringExpression) {
+        if(node.child_.id_ == (int)ETrxPegParser.DeriveExpression) {
             root.Expression = BuildM2MRuleExpression( node.child_ );
             return root;
         } else if(node.child_.id_ == (int)ETrxPegParser.ActualParams) {
