@@ -54,6 +54,22 @@ namespace Essential.Runtime
             return _loadErrors.ErrorCount == 0;
         }
 
+        /// <summary>
+        /// A transformation context for the transformation with the given full name, writing under
+        /// targetDir and taking args as its parameters.
+        /// </summary>
+        public ITransformationContext GetTransformationContextForTrx(string targetDir, string fullQualifiedTrxName, params string[] args)
+        {
+            var settings = new TrxInterpreterSettings
+                {
+                    TransformationId = fullQualifiedTrxName,
+                    BaseOutputDir = targetDir,
+                    ProjectBasePath = ProjectPath,
+                    TransformationParameters = args.Cast<object>().ToList()
+                };
+            return new TrxInterpreter(settings, Output, ResourceLocator);
+        }
+
         private static string FormatError(ErrorInformation error)
         {
             var fileName = error.FileName;
