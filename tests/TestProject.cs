@@ -5,6 +5,9 @@ using System.Linq;
 using Essential.Core.Services;
 using Essential.Runtime;
 
+// ModelInfoBuilder keeps a static cache that is not safe across threads, as the program is run on one.
+[assembly: Xunit.CollectionBehavior(DisableTestParallelization = true)]
+
 namespace Essential.Tests
 {
     /// <summary>

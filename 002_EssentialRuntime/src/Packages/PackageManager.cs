@@ -20,6 +20,7 @@ namespace Essential.Runtime.Packages
             string[] filenames;
 
             // Se carga el proyecto
+            projectFilePath = Path.GetFullPath(projectFilePath);
             EssentialProject prj = EssentialLoader.LoadModel(projectFilePath);
             if (prj == null)
             {
@@ -144,7 +145,7 @@ namespace Essential.Runtime.Packages
             ZipEntry entry;
             // The trailing separator makes the prefix check below reject sibling folders such as
             // "outX" when outputFolder is "out".
-            string baseFullPath = Path.GetFullPath(outputFolder + "\\");
+            string baseFullPath = Path.GetFullPath(outputFolder + Path.DirectorySeparatorChar);
             while ((entry = inputStream.GetNextEntry()) != null)
             {
                 string directoryName = outputFolder;
@@ -165,8 +166,8 @@ namespace Essential.Runtime.Packages
                     {
                         continue;
                     }
-                    // Removes a space that directly follows a backslash.
-                    string fullPath = (directoryName + "\\" + entry.Name).Replace("\\ ", "\\");
+                    // Removes a space that directly follows a separator.
+                    string fullPath = Path.Combine(directoryName, entry.Name).Replace(Path.DirectorySeparatorChar + " ", Path.DirectorySeparatorChar.ToString());
                     if (!Path.GetFullPath(fullPath).StartsWith(baseFullPath, StringComparison.OrdinalIgnoreCase))
                     {
                         continue;
