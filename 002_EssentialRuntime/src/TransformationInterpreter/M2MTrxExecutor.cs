@@ -785,7 +785,11 @@ namespace Essential.Runtime.TransformationInterpreter
             }
             else if (expression is DeriveExpression)
             {   DeriveExpression de = (DeriveExpression)expression;                       
-                EL.Instance ins1 = EvaluateExpression(de.Expression) as EL.Instance;
+                object derived = EvaluateExpression(de.Expression);
+                EL.Instance ins1 = derived as EL.Instance;
+                // A reference property gives a list of instances; its first item is derived.
+                if (ins1 == null && derived is IList<EL.Instance>)
+                    ins1 = ((IList<EL.Instance>)derived)[0];
                 // The target type comes from ReturnType, set by the enclosing value transfer, so a
                 // derive works only inside an assignment.
                 M2MRule rule = SelectRuleToApply(this.SymbolTable.ReturnType as IType, ins1.Type);        

@@ -1,0 +1,61 @@
+using System.IO;
+using System.Linq;
+using System.Xml.Linq;
+using Essential.Core;
+using Essential.Model.EssentialLang;
+using Essential.Parser;
+using Xunit;
+
+namespace Essential.Tests
+{
+    public class M2MTests
+    {
+        [Fact]
+        public void M2MBuildsTargetModelAndSerializesItAsEssAndXml()
+        {
+            var p = new TestProject(
+                "m.meta", @"namespace Hr { enum Level { Junior, Senior }
+  class Employee { string Name; Level Grade; bool Active; }
+  class Department { string Title; composition List<Employee> Staff; Employee Head; } }
+namespace Dir { class Person { string FullName; string Rank; } class Unit { string Name; List<Person> Members; Person Lead; } }",
+                "d.ess", @"using Hr;
+namespace Data { Employee dana { Name = ""Dana""; Grade = Level.Senior; Active = true; }
+  Department sales { Title = ""Sales""; Head = dana; Staff = [
+    Employee ann { Name = ""Ann""; Grade = Level.Senior; Active = true; },
+    Employee cid { Name = ""Cid""; Grade = Level.Junior; Active = false; }]; } }",
+                "t.trx", @"using Hr;
+using Dir;
+namespace Conv {
+  Ranks ::= [ ""Junior"" : ""J1"", ""Senior"" : ""S1"" ]
+  m2m_transformation Unit ToDir(Department d) {
+    Unit u << Department d { u.Name = d.Title; u.Members = [Person << forall d.Staff]; u.Lead = Person << d.Head; }
+    Person p << Employee e { if (e.Active) { p.FullName = e.Name; p.Rank = Ranks[e.Grade]; } else { return; } }
+  }
+  transformation Main() {
+    Department d = Data.sales;
+    Unit u = ToDir(d);
+    u > ""dir/u.ess"";
+    u > ""dir/u.xml"";
+  }
+}
+");
+            var output = Path.Combine(p.Folder, "out");
+            var run = p.Manager.GetTransformationContextForTrx(output, "Conv.Main");
+
+            Assert.True(p.Manager.ValidateProject(), p.Output);
+            Assert.True(run.IsValid && run.Execute(), p.Output);
+            var reporter = new PegErrorReporter();
+            var ess = (EssentialFile)new EssentialParser2().Parse("u.ess", File.ReadAllText(Path.Combine(output, "dir", "u.ess")), reporter);
+            Assert.True(ess != null, reporter.FirstErrorMessage);
+            Assert.Equal("Dir", ess.NamespaceReferences.Single().Namespace);
+            var ns = ess.NameSpaces.Single();
+            Assert.Equal("NS1", ns.Name);
+            Assert.Equal(new[] { "Person R2 FullName=Ann Rank=S1", "Person R3 FullName=Dana Rank=S1", "Unit R4 Name=Sales Members=R2 Lead=R3" },
+                ns.GetInstances.Select(i => i.Type.FullTypeName + " " + i.Name + string.Concat(i.Properties.Select(v =>
+                    " " + v.Name + "=" + (v.Expression != null ? v.Expression.FullText : string.Join(",", v.Refs.Select(r => r.Ref)))))));
+            var xml = XDocument.Parse(File.ReadAllText(Path.Combine(output, "dir", "u.xml")));
+            Assert.Equal(new[] { "R2", "R3", "R4" }, xml.Descendants("instance").Select(i => (string)i.Attribute("name")));
+            Assert.Equal(new[] { "R2", "R3" }, xml.Descendants("ref").Select(r => (string)r.Attribute("name")));
+        }
+    }
+}
