@@ -16,7 +16,7 @@ namespace Essential.Tests
             var p = new TestProject(
                 "model/a.meta", "namespace Shop { class Item { string Name; } class Tag { } }",
                 "model/b.meta", "namespace Shop { class Item { int Code; } }\nnamespace Other { class Tag { } }",
-                "data/d.ess", "using Shop;\nnamespace Data { Item pen { Name = \"Pen\"; } }");
+                "data/d.ess", "using Shop;\nnamespace Data { Item pen { Name = \"Pen\"; Code = 1; } }");
             var locator = p.Manager.ResourceLocator;
 
             Assert.True(p.Manager.ValidateProject(), p.Output);

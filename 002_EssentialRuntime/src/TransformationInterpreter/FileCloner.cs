@@ -49,10 +49,10 @@ namespace Essential.Runtime.TransformationInterpreter
         }
 
         public FileCloner(string inDir, string outDir, IDictionary<string, string> replaces, IDictionary<string, string> extensionsToReplace, IDictionary<string, Encoding> extensionsEncodings, IList<Regex> exclusions) {
-            // Separators are turned into backslashes because ProcessDir builds child paths by
-            // adding "\\" and a name.
-            InDir = inDir.Replace('/', '\\');
-            OutDir = outDir.Replace('/', '\\');
+            // Separators are turned into the platform's one, as ProcessDir builds child paths with
+            // Path.Combine.
+            InDir = inDir.Replace('/', Path.DirectorySeparatorChar);
+            OutDir = outDir.Replace('/', Path.DirectorySeparatorChar);
             Replaces = replaces;
             ExtensionsToReplace = extensionsToReplace;
             ExtensionsEncoding = extensionsEncodings;
@@ -107,7 +107,7 @@ namespace Essential.Runtime.TransformationInterpreter
                     continue;
                 }
 
-                var od = new DirectoryInfo(outDir + "\\" + d.Name);
+                var od = new DirectoryInfo(Path.Combine(outDir, d.Name));
                 od.Create();
                 // Recursion passes od.FullName, so from here down every output path is absolute.
                 ProcessDir(d.FullName, od.FullName);
@@ -121,7 +121,7 @@ namespace Essential.Runtime.TransformationInterpreter
 
                 var target = ReplaceTargetName(fi.Name);
 
-                var outFI = new FileInfo(outDir + "\\" + target);
+                var outFI = new FileInfo(Path.Combine(outDir, target));
                 if (EsReemplazable(fi.Extension)) {
                     Encoding encoding = LocateEncoding(fi.Extension);
                     ReplaceAndCopy(fi.FullName, outFI.FullName, encoding);
