@@ -80,9 +80,8 @@ namespace Essential.Runtime.Plugins
             AddNamespaceInstances(root, nsDic);
 
             int classCount = 0;
-            // The class numbers follow the order of the types map, counted over all namespaces.
-            // The CL refs that namespace instances hold restart at 1 in each namespace, so they
-            // match these only when there is a single namespace.
+            // The class numbers follow the order of the types map, counted over all namespaces,
+            // as are the CL refs that namespace instances hold.
             foreach (ITypeDef type in this.types.Values)
             {
                 var instR1 = AddTypeAsInstance(root, type, ++classCount);
@@ -118,6 +117,8 @@ namespace Essential.Runtime.Plugins
         private void AddNamespaceInstances(NameSpace rootNs, Dictionary<string, NameSpace> nsDic)
         {
             int nsCount = 0;
+            int classCount = 0;
+            int enumCount = 0;
             foreach (var ns in nsDic.Values)
             {
                 var x = new Instance();
@@ -127,21 +128,16 @@ namespace Essential.Runtime.Plugins
                 var propClase = new PropertyValue();
                 x.Properties.Add(propClase);
                 propClase.Name = "Classes";
-                int classCount = 0;
                 foreach (IDefinition type in ns.Defs)
                 {
                     if (type is ITypeDef)
                     {
-                        // Counting is per namespace. For example, with two namespaces of two
-                        // classes each, both point at CL1 and CL2, while the classes themselves
-                        // are numbered CL1 to CL4.
                         propClase.Refs.Add(new ValueRef() { Ref = String.Format("CL{0}", ++classCount) });
                     }
                 }
                 var propEnum = new PropertyValue();
                 x.Properties.Add(propEnum);
                 propEnum.Name = "Enums";
-                int enumCount = 0;
                 foreach (IDefinition type in ns.Defs)
                 {
                     if (type is IEnumDef)
