@@ -4,6 +4,7 @@ using System.Linq;
 using Essential.Core;
 using Essential.Core.Services;
 using Essential.Model.Project;
+using Essential.Parser.ModelCheck;
 using Essential.Runtime.TransformationInterpreter;
 
 namespace Essential.Runtime
@@ -42,16 +43,30 @@ namespace Essential.Runtime
         }
 
         /// <summary>
-        /// Writes each error found while loading to Output as "file(line,col): message"; true when
-        /// there is none.
+        /// Checks every .meta/.ess and .trx model of the project, then writes each error found while
+        /// loading or checking to Output as "file(line,col): message"; true when there is none.
         /// </summary>
         public bool ValidateProject()
         {
-            foreach (var error in _loadErrors.Errors)
+            var checkErrors = new PegErrorReporter();
+            foreach (var file in _project.Content.File)
+            {
+                var model = ResourceLocator.LocateModel(file.Path);
+                var extension = Path.GetExtension(file.Path).ToLowerInvariant();
+                if (model != null && (extension == ".meta" || extension == ".ess"))
+                {
+                    ModelChecker.Check(null, file.Path, model, checkErrors, ResourceLocator);
+                }
+                else if (model != null && extension == ".trx")
+                {
+                    ModelChecker.CheckTrx(file.Path, model, checkErrors, ResourceLocator);
+                }
+            }
+            foreach (var error in _loadErrors.Errors.Concat(checkErrors.Errors))
             {
                 Output.WriteLine(EOutputMessageSource.FullValidation, FormatError(error));
             }
-            return _loadErrors.ErrorCount == 0;
+            return _loadErrors.ErrorCount == 0 && checkErrors.ErrorCount == 0;
         }
 
         /// <summary>

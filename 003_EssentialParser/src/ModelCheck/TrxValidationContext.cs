@@ -6,7 +6,9 @@ using Essential.Model.Trx;
 using Essential.Core.Types;
 using Essential.Model.EssentialLang;
 using Essential.Model.StringTemplate;
-using Essential.Parser.ModelCheck.BaseValidations;
+using BoolLiteral = Essential.Model.Trx.BoolLiteral;
+using StringLiteral = Essential.Model.Trx.StringLiteral;
+using NumericLiteral = Essential.Model.Trx.NumericLiteral;
 
 namespace Essential.Parser.ModelCheck
 {
@@ -360,7 +362,7 @@ namespace Essential.Parser.ModelCheck
         /// </summary>
         private string GetTypeOfPropertyInType(string leftType, string candidateMember, IModelElement fromItem)
         {
-            if (IsPrimitiveType(leftType))
+            if (leftType == null || IsPrimitiveType(leftType))
             {
                 return null;
             }

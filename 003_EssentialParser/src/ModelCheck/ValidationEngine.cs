@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Linq;
 using System.Reflection;
 
 using Essential.Core;
@@ -86,7 +87,7 @@ namespace Essential.Parser.ModelCheck
         /// <returns><c>true</c>, if validate was successful, <c>false</c> if there were any errors.</returns>
 		public bool Validate()
 		{
-            IList<IModelElement> list = Model.GetAll();
+            IList<IModelElement> list = Model.GetAll().ToList();
             foreach (IModelElement elemento in list)
 			{
                 Type elementType = elemento.GetType();

@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using Essential.Core;
+using Essential.Core.Types;
 using Essential.Model.EssentialLang;
 
 namespace Essential.Parser.ModelCheck.EssentialRules
