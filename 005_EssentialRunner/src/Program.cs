@@ -28,7 +28,17 @@ namespace Essential.Runner
                 return 0;
 
             var context = projectManager.GetTransformationContextForTrx(Path.GetFullPath(args[2]), args[1], args.Skip(3).ToArray());
-            var ran = context.IsValid && context.Execute();
+            bool ran;
+            try
+            {
+                ran = context.IsValid && context.Execute();
+            }
+            catch (Exception e)
+            {
+                // a userEscapes source that does not compile stops the run with the compiler's message
+                Console.Error.WriteLine(e.Message);
+                ran = false;
+            }
             context.ReportErrors();
             return ran ? 0 : 1;
         }

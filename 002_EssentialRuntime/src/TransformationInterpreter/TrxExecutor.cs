@@ -1471,6 +1471,9 @@ namespace Essential.Runtime.TransformationInterpreter
             // type bool, string, int, long, decimal
             if (targetRefType.Equals(valueRefType, StringComparison.OrdinalIgnoreCase))
                 return true;
+            // bool values are Boolean, and number literals evaluate to decimal
+            if ((targetRefType == "bool" && value is bool) || ((targetRefType == "int" || targetRefType == "long") && value is decimal))
+                return true;
 
             // get-out if forced object
             if (targetRefType.Equals("object"))

@@ -1,0 +1,75 @@
+using System;
+using System.IO;
+using Xunit;
+
+namespace Essential.Tests
+{
+    public class RunTests
+    {
+        static TestProject Project(params string[] more)
+        {
+            var files = new[]
+            {
+                "m.meta", "namespace Shop { class Item { string Name; bool Ok; } class Box { string Title; composition List<Item> Items; } }",
+                "d.ess", "using Shop;\nnamespace Data { Box box { Title = \"B\"; Items = [Item pen { Name = \"Pen\"; Ok = true; }, Item ink { Name = \"Ink\"; Ok = false; }]; } }",
+                "t.stg", "group T;\nitem(i) ::= <<$i.Name$;>>\nnote(b) ::= <<note $b.Title$>>\n",
+                "g.trx", @"using Shop;
+namespace G {
+  transformation Main() {
+    Box b = Data.box;
+    bool all = true;
+    int count = 2;
+    foreach (Item i in b.Items) {
+      if (i.Ok == true) { T.item(i) > ""$i.Name; format=""upper""$.txt""; }
+      T.item(i) >> ""all.txt"";
+    }
+    Sub(b);
+  }
+  transformation Sub(Box b) { T.note(b) |> ""note.txt""; T.note(b) |> ""new.txt""; }
+}
+"
+            };
+            var p = new TestProject(files);
+            for (int i = 0; i < more.Length; i += 2)
+                p.Write(more[i], more[i + 1]);
+            return p;
+        }
+
+        [Fact]
+        public void RunWritesFilesFromTemplates()
+        {
+            var p = Project("out/all.txt", "old;", "out/note.txt", "kept");
+            var output = Path.Combine(p.Folder, "out");
+            var run = p.Manager.GetTransformationContextForTrx(output, "G.Main");
+
+            Assert.True(p.Manager.ValidateProject(), p.Output);
+            Assert.True(run.IsValid && run.Execute(), p.Output);
+            Assert.Equal("Pen;", File.ReadAllText(Path.Combine(output, "PEN.txt")));
+            Assert.False(File.Exists(Path.Combine(output, "INK.txt")));
+            Assert.Equal("old;Pen;Ink;", File.ReadAllText(Path.Combine(output, "all.txt")));
+            Assert.Equal("kept", File.ReadAllText(Path.Combine(output, "note.txt")));
+            Assert.Equal("note B", File.ReadAllText(Path.Combine(output, "new.txt")));
+        }
+
+        [Fact]
+        public void UnknownTransformationOrWrongArgumentsDoNotRun()
+        {
+            var p = Project();
+
+            Assert.False(p.Manager.GetTransformationContextForTrx(p.Folder, "G.Nope").IsValid);
+            Assert.False(p.Manager.GetTransformationContextForTrx(p.Folder, "G.Sub").IsValid);
+            Assert.Equal("Transformation G.Nope() not found\nTransformation G.Sub() has unresolved input parameters. Recieved 0. Expected 1", p.Output);
+        }
+
+        [Fact]
+        public void UserEscapeThatDoesNotCompileStopsTheRun()
+        {
+            var p = Project("userEscapes/Bad.cs", "namespace Bad { public class Bad { int x = ; } }");
+            var run = p.Manager.GetTransformationContextForTrx(Path.Combine(p.Folder, "out"), "G.Main");
+
+            Assert.True(run.IsValid);
+            Assert.Contains("error CS1525", Assert.ThrowsAny<Exception>(() => run.Execute()).Message);
+            Assert.False(Directory.Exists(Path.Combine(p.Folder, "out")));
+        }
+    }
+}
