@@ -29,7 +29,7 @@ namespace Conv {
   Ranks ::= [ ""Junior"" : ""J1"", ""Senior"" : ""S1"" ]
   m2m_transformation Unit ToDir(Department d) {
     Unit u << Department d { u.Name = d.Title; u.Members = [Person << forall d.Staff]; u.Lead = Person << d.Head; }
-    Person p << Employee e { if (e.Active) { p.FullName = e.Name; p.Rank = Ranks[e.Grade]; } else { return; } }
+    Person p << Employee e where e.Active { p.FullName = e.Name; p.Rank = Ranks[e.Grade]; }
   }
   transformation Main() {
     Department d = Data.sales;

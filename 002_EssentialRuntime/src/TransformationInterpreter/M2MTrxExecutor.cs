@@ -286,6 +286,13 @@ namespace Essential.Runtime.TransformationInterpreter
 			SymbolTable.EnteringNewScope(EDefinitionScope.RuleBlock);
 			RegisterInputRuleParamsInSymbolTable(rule, parameters);
 
+			// A rule whose where clause does not hold produces nothing, like a return with no value.
+			if (rule.WhereClause != null && !true.Equals(EvaluateExpression(rule.WhereClause)))
+			{	SymbolTable.LeavingScope();
+				Settings.DeepLevel--;
+				return null;
+			}
+
 			//
 			// Register the instance er the rule in the table of symbols
 			//
