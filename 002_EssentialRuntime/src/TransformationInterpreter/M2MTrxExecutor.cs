@@ -270,8 +270,8 @@ namespace Essential.Runtime.TransformationInterpreter
 
 		/// <summary>
 		/// Runs one rule in its own scope with a fresh target instance. Returns the produced
-		/// instances, or null when the rule ended with a return statement that had a null value
-		/// list.
+		/// instances, or null when its where clause does not hold or the rule ended with a return
+		/// statement that had a null value list.
 		/// </summary>
 		private IList<EL.Instance> ExecuteRule(M2MRule rule, IList<object> parameters)
 		{	bool ret = false;
