@@ -71,22 +71,29 @@ namespace Data {
         }
 
         [Fact]
-        public void RelationTrackerFollowsLinksBothWays()
+        public void RelationTrackerFollowsAndBreaksLinksBothWays()
         {
-            var file = Parse(Model);
-            var item = file.NameSpaces.Single().Defs.OfType<TypeDef>().Single();
-            var pen = file.NameSpaces.Single().GetInstances.First();
-            var cap = file.NameSpaces.Single().GetInstances.Last();
-            pen.FullQualifiedTypeName = "Data.Item";
+            var p = new TestProject(
+                "m.meta", "namespace Town { class Person { List<Person> 0..* Friends opposite * FriendOf; } }",
+                "d.ess", "using Town;\nnamespace People { Person ann { Friends = [bob, cid]; } Person bob { Friends = [cid]; } Person cid { } }");
+            Assert.True(p.Manager.ValidateProject(), p.Output);
+            var people = p.Manager.ResourceLocator.LocateModelElementByType<Instance>(new[] { "People" }).ToDictionary(i => i.Name);
+            var ann = people["ann"];
+            var bob = people["bob"];
+            var cid = people["cid"];
             var tracker = new RelationTracker();
-            tracker.RegisterProperty("Data.Item", (PropertyDef)item.TypeDefinitions.Last());
+            foreach (var prop in p.Manager.ResourceLocator.GetCompositeType("Town.Person", false).TypeDefinitions.OfType<PropertyDef>())
+                tracker.RegisterProperty(ann.FullQualifiedTypeName, prop);
+            tracker.Link(ann, "Friends", bob);
+            tracker.Link(ann, "Friends", cid);
+            tracker.Link(bob, "Friends", cid);
 
-            tracker.Link(pen, "Parts", cap);
-
-            Assert.Same(cap, tracker.GetDirectLinksFor(pen).Single().Target);
-            Assert.Same(pen, tracker.GetOppositeLinksFor(cap).Single().Source);
-            tracker.Unlink(pen, "Parts", cap);
-            Assert.Empty(tracker.GetDirectLinksFor(pen));
+            Assert.Equal(new[] { ann, bob }, tracker.GetOppositeLinksFor(cid).Select(l => l.Source));
+            tracker.Unlink(ann, "Friends", bob);
+            Assert.Empty(tracker.GetOppositeLinksFor(bob));
+            Assert.Same(cid, tracker.GetDirectLinksFor(ann).Single().Target);
+            tracker.UnlinkAllPropertiesOf(cid);
+            Assert.Empty(tracker.GetDirectLinksFor(ann).Concat(tracker.GetDirectLinksFor(bob)).Concat(tracker.GetOppositeLinksFor(cid)));
         }
     }
 }

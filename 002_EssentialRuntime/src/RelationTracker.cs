@@ -276,9 +276,7 @@ namespace Essential.Runtime
 
 			BreakOneDirectionLink(_dicDirectLink, link.Source.ElementInfo.FullQualifiedName, link.DirectPropertyName, link);
 
-			// Opposite lookup here uses Source.Type.FullTypeName, while Link uses
-			// source.FullQualifiedTypeName; if they differ, the reverse entry is left in place.
-			IOppositeProperty iOp = GetOppositeProperty(link.Source.Type.FullTypeName, link.DirectPropertyName);
+			IOppositeProperty iOp = GetOppositeProperty(link.Source.FullQualifiedTypeName, link.DirectPropertyName);
 
 			if (iOp != null)
 			{
