@@ -1,5 +1,6 @@
 using System.IO;
 using System.Linq;
+using System.Text.RegularExpressions;
 using System.Xml.Linq;
 using Essential.Core;
 using Essential.Model.EssentialLang;
@@ -56,6 +57,31 @@ namespace Conv {
             var xml = XDocument.Parse(File.ReadAllText(Path.Combine(output, "dir", "u.xml")));
             Assert.Equal(new[] { "R2", "R3", "R4" }, xml.Descendants("instance").Select(i => (string)i.Attribute("name")));
             Assert.Equal(new[] { "R2", "R3" }, xml.Descendants("ref").Select(r => (string)r.Attribute("name")));
+        }
+
+        [Fact]
+        public void WhereClauseComparesNumbers()
+        {
+            var p = new TestProject(
+                "m.meta", "namespace Lib { class Book { string Title; int Pages; } class Shelf { composition List<Book> Books; } }\nnamespace Cat { class Entry { string Heading; } class Catalogue { List<Entry> Entries; } }",
+                "d.ess", "using Lib;\nnamespace Stock { Shelf s { Books = [Book x { Title = \"X\"; Pages = 297; }, Book y { Title = \"Y\"; Pages = 2; }, Book z { Title = \"Z\"; Pages = 502; }]; } }",
+                "t.trx", @"using Lib;
+using Cat;
+namespace Conv {
+  m2m_transformation Catalogue Build(Shelf s) {
+    Catalogue c << Shelf s { c.Entries = [Entry << forall s.Books]; }
+    Entry e << Book b where b.Pages > 10 { e.Heading = b.Title; }
+  }
+  transformation Main() { Shelf s = Stock.s; Catalogue c = Build(s); c > ""c.ess""; }
+}
+");
+            var output = Path.Combine(p.Folder, "out");
+            var run = p.Manager.GetTransformationContextForTrx(output, "Conv.Main");
+
+            Assert.True(p.Manager.ValidateProject(), p.Output);
+            Assert.True(run.IsValid && run.Execute(), p.Output);
+            Assert.Equal(new[] { "X", "Z" }, Regex.Matches(File.ReadAllText(Path.Combine(output, "c.ess")), "Heading = \"(.)\"")
+                .Cast<Match>().Select(m => m.Groups[1].Value));
         }
     }
 }

@@ -1,5 +1,6 @@
 using System;
 using System.IO;
+using System.Linq;
 using Xunit;
 
 namespace Essential.Tests
@@ -49,6 +50,35 @@ namespace G {
             Assert.Equal("old;Pen;Ink;", File.ReadAllText(Path.Combine(output, "all.txt")));
             Assert.Equal("kept", File.ReadAllText(Path.Combine(output, "note.txt")));
             Assert.Equal("note B", File.ReadAllText(Path.Combine(output, "new.txt")));
+        }
+
+        [Fact]
+        public void ConditionsOnModelPropertiesReadTheirDeclaredTypes()
+        {
+            var p = new TestProject(
+                "m.meta", "namespace Lib { enum Genre { Novel, Science }\n class Book { string Title; decimal Price; int Pages; Genre Kind; bool Lent; } class Shelf { composition List<Book> Books; } }",
+                "d.ess", @"using Lib;
+namespace Stock { Shelf east { Books = [
+  Book waves { Title = ""W""; Price = 9.25; Pages = 297; Kind = Genre.Novel; Lent = false; },
+  Book origin { Title = ""O""; Price = 14; Pages = 502; Kind = Genre.Science; Lent = true; },
+  Book orlando { Title = ""R""; Price = 7.5; Pages = 333; Kind = Genre.Novel; Lent = false; }]; } }",
+                "t.stg", "group T;\nf(b) ::= <<$b.Title$>>\n",
+                "g.trx", @"using Lib;
+namespace G { transformation Main() { Shelf s = Stock.east; foreach (Book b in s.Books) {
+  if (b.Pages > 1000) { T.f(b) > ""big$b.Title$""; }
+  if (b.Pages > 50) { T.f(b) > ""p50$b.Title$""; }
+  if (b.Price > 8) { T.f(b) > ""p8$b.Title$""; }
+  if (b.Lent) { T.f(b) > ""lent$b.Title$""; }
+  if (!b.Lent && b.Kind == Genre.Novel) { T.f(b) > ""free$b.Title$""; }
+  if (b.Kind != Genre.Novel) { T.f(b) > ""other$b.Title$""; } } } }
+");
+            var output = Path.Combine(p.Folder, "out");
+            var run = p.Manager.GetTransformationContextForTrx(output, "G.Main");
+
+            Assert.True(p.Manager.ValidateProject(), p.Output);
+            Assert.True(run.IsValid && run.Execute(), p.Output);
+            Assert.Equal(new[] { "freeR", "freeW", "lentO", "otherO", "p50O", "p50R", "p50W", "p8O", "p8W" },
+                Directory.GetFiles(output).Select(Path.GetFileName).OrderBy(f => f, StringComparer.Ordinal));
         }
 
         [Fact]

@@ -1,6 +1,7 @@
 using System;
 using System.Collections;
 using System.Collections.Generic;
+using System.Globalization;
 using System.IO;
 using System.Linq;
 using System.Text;
@@ -523,10 +524,10 @@ namespace Essential.Runtime.TransformationInterpreter
         private void IfStatementExecute(IfStatement sts)
         {
             // evaluate expression
-            var cnd = EvaluateExpression(sts.Condition);
+            var cnd = ValueOfDeclaredType(sts.Condition, EvaluateExpression(sts.Condition));
             bool condition;
             // This is truthiness: null is false, any non-bool value is true (even 0 or ""), and a
-            // bool is used as is.
+            // bool, or a value declared bool, is used as is.
             if (cnd == null)
                 condition = false;
             else if ((!(cnd is Boolean)))
@@ -1035,10 +1036,10 @@ namespace Essential.Runtime.TransformationInterpreter
                 // Both sides are always evaluated before the operator is applied, so && and || do
                 // not skip evaluating the right side.
                 if (relExp.Left != null)
-                    leftValue = EvaluateExpression(relExp.Left);
+                    leftValue = ValueOfDeclaredType(relExp.Left, EvaluateExpression(relExp.Left));
 
                 if (relExp.Right != null)
-                    rightValue = EvaluateExpression(relExp.Right);
+                    rightValue = ValueOfDeclaredType(relExp.Right, EvaluateExpression(relExp.Right));
 
 
                 return ResolveRelationalOperator(relExp, relExp.Operator, leftValue, rightValue);
@@ -1047,6 +1048,21 @@ namespace Essential.Runtime.TransformationInterpreter
 
 
             throw new TrxRuntimeException("Unresolved expression: '{0}' at {1}", expression.FullText, expression.Span.ToString());
+        }
+
+        /// <summary>
+        /// A property gives its literal's text; where the expression is declared bool or a number,
+        /// that text is read as the declared value.
+        /// </summary>
+        private static object ValueOfDeclaredType(Expression exp, object value)
+        {
+            if (!(value is string))
+                return value;
+            if (exp.Type == "bool")
+                return ConvertToBoolIfPossible(value);
+            if (exp.Type == "int" || exp.Type == "long" || exp.Type == "decimal")
+                return Convert.ToDecimal(value, CultureInfo.InvariantCulture);
+            return value;
         }
 
         private static bool? ResolveRelationalOperator(RelationalExpression exp, string op, object leftValue, object rightValue)
@@ -1132,10 +1148,9 @@ namespace Essential.Runtime.TransformationInterpreter
             // a enum item pairs ?
             var eLeft = leftValue as EnumItem;
             var eRight = rightValue as EnumItem;
-            // Matching enum keys give true whatever the operator is, even "!=". Different keys
-            // fall through to the typed comparisons.
-            if (eLeft != null && eRight != null && eLeft.Key.Equals(eRight.Key))
-                return true;
+            // Two enum items compare by key.
+            if (eLeft != null && eRight != null && (oper == "==" || oper == "!="))
+                return eLeft.Key.Equals(eRight.Key) == (oper == "==");
 
 
             // evaluate string comparison

@@ -45,6 +45,7 @@ namespace Essential.Parser.ModelCheck.TrxRules
         public static void WhereClause_Check(M2MRule item, ValidationContext context)
         {
             Expression_Check(item.WhereClause, context as TrxValidationContext);
+            TypeOf(item.WhereClause, context as TrxValidationContext);
         }
 
         [ValidationRule]
@@ -78,7 +79,8 @@ namespace Essential.Parser.ModelCheck.TrxRules
             }
             if (e is TerminalExpression || e is DotIdExpression || e is BoolLiteral || e is StringLiteral || e is NumericLiteral)
             {
-                return ctx.ResolveTypeOfExpression(e);
+                // A property path's type is left on the path itself, not only on its right-hand term.
+                return e.Type = ctx.ResolveTypeOfExpression(e);
             }
             return null;
         }
