@@ -82,6 +82,24 @@ namespace G { transformation Main() { Shelf s = Stock.east; foreach (Book b in s
         }
 
         [Fact]
+        public void TemplatesReadSingleReferencesAsInstancesAndCollectionsAsLists()
+        {
+            var p = new TestProject(
+                "m.meta", "namespace Lib { class Author { string Name; } class Book { string Title; Author Writer; } class Shelf { composition List<Book> Books; } }",
+                "d.ess", @"using Lib;
+namespace Stock { Author woolf { Name = ""Virginia Woolf""; } Author darwin { Name = ""Charles Darwin""; }
+  Shelf east { Books = [ Book waves { Title = ""The Waves""; Writer = woolf; }, Book origin { Title = ""Origin""; Writer = darwin; } ]; } }",
+                "r.stg", "group R;\nreport(s) ::= <<$length(s.Books)$:$s.Books:line()$>>\nline(b) ::= <<$b.Title$ by $b.Writer.Name$;>>\n",
+                "g.trx", "using Lib;\nnamespace G { transformation Main() { Shelf s = Stock.east; R.report(s) > \"report.txt\"; } }");
+            var output = Path.Combine(p.Folder, "out");
+            var run = p.Manager.GetTransformationContextForTrx(output, "G.Main");
+
+            Assert.True(p.Manager.ValidateProject(), p.Output);
+            Assert.True(run.IsValid && run.Execute(), p.Output);
+            Assert.Equal("2:The Waves by Virginia Woolf;Origin by Charles Darwin;", File.ReadAllText(Path.Combine(output, "report.txt")));
+        }
+
+        [Fact]
         public void UnknownTransformationOrWrongArgumentsDoNotRun()
         {
             var p = Project();

@@ -217,13 +217,9 @@ namespace Essential.Runtime.Model2Hashtable
                 }
                 else if (prop.Instances != null && prop.Instances.Count > 0)
                 {
-                    // Single-valued properties are still wrapped in a one-element list, so
-                    // consumers always receive IList<Hashtable> for nested values.
                     if (prop.Instances.Count == 1 && IsUnivaluatedProperty(instance, prop))
                     {
-                        IList<Hashtable> hlist = new List<Hashtable>();
-                        hlist.Add(ToHashTable(prop.Instances.First()));
-                        ht[prop.Name] = hlist;
+                        ht[prop.Name] = ToHashTable(prop.Instances.First());
                     }
                     else
                     {
@@ -239,13 +235,8 @@ namespace Essential.Runtime.Model2Hashtable
                 {
                     if (prop.Refs.Count == 1 && IsUnivaluatedProperty(instance, prop))
                     {
-                        IList<Hashtable> hlist = new List<Hashtable>();
-                        // An unresolved reference adds a null entry to the list rather than being
-                        // skipped.
                         IModelElement target = ResolveReferenceInModel(instance, prop.Refs.First().Ref);
-                        Hashtable targetHash = ToHashTable(target);
-                        hlist.Add(targetHash);
-                        ht[prop.Name] = hlist;
+                        ht[prop.Name] = ToHashTable(target);
                     }
                     else
                     {
@@ -272,8 +263,7 @@ namespace Essential.Runtime.Model2Hashtable
         private bool IsUnivaluatedProperty(Instance instance, IPropertyValue propValue)
         {
 
-            // Without a locator the answer is false, which leads to the list branch; the resulting
-            // shape is the same.
+            // Without a locator the answer is false, which leads to the list branch.
             if (ResourceLocator == null)
             {
                 return false;
