@@ -9,10 +9,13 @@ namespace Essential.Tests
         public void PegErrorReporterFilesErrorsWarningsAndMessages()
         {
             var reporter = new PegErrorReporter();
-            reporter.Report(new ErrorInformation { LineNumber = 3, ColumnNumber = 7, Message = "bad" });
             reporter.Warning("careful");
             reporter.Message("note");
+            Assert.False(reporter.HasErrors);
+            Assert.Equal(ErrorLevel.Warning, reporter.Warnings[0].Level);
+            Assert.Equal(ErrorLevel.Message, reporter.Messages[0].Level);
             reporter.Report(new ErrorInformation { Level = ErrorLevel.Warning, Code = 5, Message = "w" });
+            reporter.Report(new ErrorInformation { LineNumber = 3, ColumnNumber = 7, Message = "bad" });
 
             reporter.Error("worse");
 

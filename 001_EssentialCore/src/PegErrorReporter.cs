@@ -127,10 +127,9 @@ namespace Essential.Core
 
 		public void Message(string format, params object[] arguments)
 		{
-			// Level defaults to Error although the item goes into the Messages list, so
-			// InvokeOnError skips the warning filters for it.
 			var msg = new ErrorInformation
 			          	{
+			          		Level = ErrorLevel.Message,
 			          		Message = format,
 			          		Arguments = arguments
 			          	};
@@ -167,10 +166,9 @@ namespace Essential.Core
 
 		public void Warning(SourceLocation sourceLocation, string format, params string[] arguments)
 		{
-			// Level also defaults to Error here, so the warning filters in InvokeOnError never see
-			// warnings added through this method.
 			var warn = new ErrorInformation
 			           	{
+			           		Level = ErrorLevel.Warning,
 			           		Location = sourceLocation,
 			           		Message = format,
 			           		Arguments = arguments
@@ -194,8 +192,7 @@ namespace Essential.Core
 		public bool HasDeprecationWarnings { get; set; }
 		public bool HasErrors
 		{
-			// Warnings count as well, so this is true when only warnings have been recorded.
-			get { return _errors.Count + _warnings.Count > 0;}
+			get { return _errors.Count > 0;}
 		}
 
 		public bool HasMessages
