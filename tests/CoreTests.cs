@@ -1,3 +1,5 @@
+using System;
+using System.IO;
 using Essential.Core;
 using Xunit;
 
@@ -23,6 +25,14 @@ namespace Essential.Tests
             Assert.Equal(2, reporter.WarningCount);
             Assert.Equal(1, reporter.MessageCount);
             Assert.Equal("<3,7>ERROR:bad", reporter.FirstErrorMessage);
+        }
+
+        [Fact]
+        public void LoggerKeepsTheCallersTextBesideTheException()
+        {
+            Logger.Log("Loading p.essprj failed", new InvalidOperationException("boom"));
+
+            Assert.Contains("Loading p.essprj failed: boom", File.ReadAllText(Logger.ErrorLogFilePath.FullName));
         }
 
         [Fact]

@@ -34,11 +34,11 @@ namespace Essential.Core
             {
                 // Only the first stack frame line is appended, with no separator after the message
                 // text.
-                message = String.Format("{0}{1}", ex.Message, ex.StackTrace.Split('\n')[0].Trim('\r', '\n'));
+                message = String.Format("{0}: {1}{2}", format, ex.Message, (ex.StackTrace ?? String.Empty).Split('\n')[0].Trim('\r', '\n'));
             }
             else
             {
-                message = String.Format("{0}", ex.Message);
+                message = String.Format("{0}: {1}", format, ex.Message);
             }
 
             WriteLog(String.Format("{0}: {1}\r\n", DateTime.Now, message));
