@@ -43,11 +43,10 @@ namespace Essential.Core
 		/// </summary>
 		private SourcePoint(int index, int line, int column, bool noChecks)
 		{
-			// A point whose index equals None's skips the check. Even when the check runs its
-			// result is thrown away, so invalid values are stored anyway.
-			if (!noChecks && index != None.index)
+			// A point whose index equals None's skips the check.
+			if (!noChecks && index != None.index && !CanMakeValidSourcePoint(index, line, column))
 			{
-				CanMakeValidSourcePoint(index, line, column);
+				throw new ArgumentException("Invalid source point");
 			}
 			this.index = index;
 			this.line = line;
@@ -171,7 +170,7 @@ namespace Essential.Core
 			else
 			{
 				// Non-SourcePoint objects, null included, always sort before this point.
-				return -1;
+				return 1;
 			}
 		}
 		public int CompareTo(SourcePoint other)
