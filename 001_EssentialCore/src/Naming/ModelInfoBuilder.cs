@@ -143,8 +143,8 @@ namespace Essential.Core.Naming
             foreach (PropertyInfo propInfo in propInfos)
             {
                 // FindInterfaces misses a property typed as IModelElement itself, since an
-                // interface does not list itself among its interfaces.
-                if (ImplementsInterface<IModelElement>(propInfo) && propInfo.PropertyType.IsPublic)
+                // interface does not list itself among its interfaces, so that type is tested apart.
+                if ((propInfo.PropertyType == typeof(IModelElement) || ImplementsInterface<IModelElement>(propInfo)) && propInfo.PropertyType.IsPublic)
                 {
                      accessors.SimpleProps.Add(propInfo.GetGetMethod());
                 }
