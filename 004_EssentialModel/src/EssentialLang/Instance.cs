@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using System.Xml;
 using Essential.Core;
 using Essential.Core.Types;
@@ -96,11 +97,11 @@ namespace Essential.Model.EssentialLang
 				}
 				else if (value is DateTime)
 				{
-					// Round-trips through text and stores the value as XML date-time text in local
-					// time.
+					// Stored as XML date-time text in whole seconds, as the .ess date syntax has them,
+					// with its zone: Z for universal time, the offset for local time.
 					expression = new DateTimeLiteral();
 					((DateTimeLiteral)expression).Value =
-						XmlConvert.ToString(DateTime.Parse(Convert.ToString(value)), XmlDateTimeSerializationMode.Local);
+						((DateTime)value).ToString("yyyy-MM-ddTHH:mm:ssK", CultureInfo.InvariantCulture);
 				}
 				else if ( value is char )
 				{
@@ -113,7 +114,7 @@ namespace Essential.Model.EssentialLang
 				{
 					expression = new NumericLiteral()
 						{
-							Value = Convert.ToString(value)
+							Value = Convert.ToString(value, CultureInfo.InvariantCulture)
 						};
 				}
 				else

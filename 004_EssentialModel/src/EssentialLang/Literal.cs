@@ -1,4 +1,5 @@
 using System;
+using System.Globalization;
 using Essential.Core;
 
 namespace Essential.Model.EssentialLang
@@ -53,7 +54,7 @@ namespace Essential.Model.EssentialLang
 		{
 			try
 			{
-				_internalValue=System.Xml.XmlConvert.ToDateTime(GetEnteredText(), System.Xml.XmlDateTimeSerializationMode.Local);
+				_internalValue=System.Xml.XmlConvert.ToDateTime(GetEnteredText() ?? string.Empty, System.Xml.XmlDateTimeSerializationMode.Local);
 				return true;
 			}
 			catch (FormatException)
@@ -161,9 +162,8 @@ namespace Essential.Model.EssentialLang
 			{
 				return true;
 			}
-			// Uses the current culture, so a decimal separator may parse differently across
-			// machines.
-			return decimal.TryParse(Value, out decimalValue);
+			// Read with the invariant culture, as the .ess decimal separator is a point.
+			return decimal.TryParse(Value, NumberStyles.Number, CultureInfo.InvariantCulture, out decimalValue);
 		}
         
 		public override object GetTypedValue()
@@ -200,7 +200,7 @@ namespace Essential.Model.EssentialLang
 			{
 				decimal result;
 				return string.IsNullOrEmpty(Value) ?
-					null : (decimal.TryParse(this.Value, out result) ? new decimal?(result) : null);
+					null : (decimal.TryParse(this.Value, NumberStyles.Number, CultureInfo.InvariantCulture, out result) ? new decimal?(result) : null);
 			}
 		}
 

@@ -21,7 +21,7 @@ namespace Essential.Model.Project {
         
         private System.DateTime _LastChange;
         
-        private System.Collections.Generic.List< Property> _Property;
+        private System.Collections.Generic.List< Property> _Property = new System.Collections.Generic.List< Property>();
         
         private Content _Content;
 
