@@ -53,14 +53,17 @@ namespace Essential.Tests
 namespace Gen {
   ext ::= [""a"":""b"", default: ""c""]
   transformation Main(Item it) {
+    Item last;
     foreach (Item x in it.Items) {
       Web.page(x) > ""out/$x.Name$.html"";
     }
+    page(it) > ""p.txt"";
   }
   m2m_transformation Doc Convert(Item s) {
     Doc d << Item i {
       d.Parts = [Part << i.Items];
       d.Title = f(i.Name, i.Code);
+      d.Hidden = !!i.Ok;
     }
   }
 }
@@ -73,12 +76,16 @@ namespace Gen {
             Assert.Equal("c", ((Trx.StringLiteral)((Trx.Map)defs[0]).DefaultValue).Value);
             var main = (Trx.Transformation)defs[1];
             Assert.Equal("Main", main.Name);
-            var apply = (Trx.ApplyTemplateStatement)((Trx.ForeachStatement)main.Statements.Single()).Statements.Single();
+            var statements = main.Statements.ToList();
+            Assert.Null(((Trx.DeclarationStatement)statements[0]).InitExpression);
+            var apply = (Trx.ApplyTemplateStatement)((Trx.ForeachStatement)statements[1]).Statements.Single();
             Assert.Equal(3, ((Trx.TemplatedStringExpresion)apply.File).Chunks.Count);
+            Assert.Equal("page", ((Trx.ApplyTemplateStatement)statements[2]).TemplateCall.Ref.FullText);
             var rule = ((Trx.M2MTransformation)defs[2]).Rules.Single();
             var stmts = rule.Statements.Cast<Trx.ValueTransferStatement>().ToList();
             Assert.IsType<Trx.DeriveExpression>(((Trx.ListBuilderExpression)stmts[0].Expression).Expression);
             Assert.Equal(2, ((Trx.CallExpression)stmts[1].Expression).Arguments.Count);
+            Assert.Equal("!", ((Trx.RelationalExpression)((Trx.RelationalExpression)stmts[2].Expression).Left).Operator);
         }
 
         [Fact]

@@ -84,10 +84,11 @@ namespace Essential.Parser
 		}
 		public bool Statement()
 		{
-			// Ordered choice: a declaration is tried before a call and template application, since
+			// Ordered choice: a declaration is tried before a template application and a call, since
 			// all three can start with an identifier; a failed alternative backtracks to the
-			// statement start.
-			return TreeNT(81, () =>ForeachStatement()||IfStatement()||DeclarationStatement()||And(() =>TransformationCall()&&S()&&(Char(';')||Fatal("<<';'>> expected"))&&S())||ApplyTemplate()||SerializeModel());
+			// statement start. The template application comes before the call, whose missing ';'
+			// is fatal.
+			return TreeNT(81, () =>ForeachStatement()||IfStatement()||DeclarationStatement()||ApplyTemplate()||And(() =>TransformationCall()&&S()&&(Char(';')||Fatal("<<';'>> expected"))&&S())||SerializeModel());
 		}
 		public bool DeclarationStatement()
 		{
@@ -97,7 +98,7 @@ namespace Essential.Parser
 		{
 			// Inside an initialization the call form is tried before a general expression, so
 			// "f(x)" becomes a TransformationCall node.
-			return TreeNT(85, () =>And(() =>(Char('=')||Fatal("<<'='>> expected"))&&(S()&&(And(() =>TransformationCall()&&S())||And(() =>Expression()&&S())))));
+			return TreeNT(85, () =>And(() =>Char('=')&&(S()&&(And(() =>TransformationCall()&&S())||And(() =>Expression()&&S())))));
 		}
 		public bool TypeRef()
 		{

@@ -83,7 +83,7 @@ public class TrxAstBuilder : BaseAstBuilder {
             default:
                 // The exception is logged before it is thrown, so an unknown node kind is both
                 // recorded and aborts the build.
-                InvalidEnumArgumentException e = new InvalidEnumArgumentException("Trx AST case missing: " + ((EStringTemplatePegParser)node.id_).ToString());
+                InvalidEnumArgumentException e = new InvalidEnumArgumentException("Trx AST case missing: " + ((ETrxPegParser)node.id_).ToString());
                 Logger.Log(e);
                 throw e;
         }
@@ -457,7 +457,8 @@ public class TrxAstBuilder : BaseAstBuilder {
         Trx.RelationalExpression root = new Trx.RelationalExpression();
         this.BuildSpan( root, node );
         root.Operator = "!";
-        root.Left = BuildExpression( node.child_ );
+        // An M2M not takes an M2M term, which only the M2M builder knows.
+        root.Left = node.id_ == (int)ETrxPegParser.M2MNotExpression ? BuildM2MRuleExpression( node.child_ ) : BuildExpression( node.child_ );
         // Unary not leaves Right null. Consumers of RelationalExpression must allow a null Right
         // when Operator is "!".
         root.Right = null;
