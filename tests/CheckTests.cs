@@ -71,6 +71,18 @@ namespace G {
         }
 
         [Fact]
+        public void ListValuesAreCheckedAgainstTheElementType()
+        {
+            var p = new TestProject(
+                "m.meta", "namespace Shop { class Item { string Name; } class Food : Item { } class Box { composition List<Item> Items; List<Item> Picks; } }",
+                "d.ess", "using Shop;\nnamespace Data {\n  Item pen { Name = \"P\"; }\n  Box box { Items = [Food f { Name = \"F\"; }]; Picks = [pen, crate]; }\n}\n",
+                "e.ess", "using Shop;\nnamespace Data { Box crate { } }\n");
+
+            Assert.False(p.Manager.ValidateProject());
+            Assert.Equal(new[] { Path.Combine(p.Folder, "d.ess") + "(4,61): Reference: crate of type Box cannot be assigned. Type List<Item> expected." }, p.Lines);
+        }
+
+        [Fact]
         public void TransformationFindingsAreReportedAtTheirPositions()
         {
             var p = new TestProject(Files("using Shop;\nnamespace G {\n  transformation Main() {\n    Box b = Data.box;\n    Missing(b);\n    T.nope(b) > \"x.txt\";\n    if (b.Title) { }\n  }\n}\n"));

@@ -192,6 +192,9 @@ namespace Essential.Parser.ModelCheck
             if (propType.Type is ListType)
             {
                 IType elementType = ((ListType)propType.Type).ValueType;
+                // Inline instances give "List<T>"; their element type T is what must fit.
+                if (propertyValue.ValueAreInstances)
+                    valueType = propertyValue.Instances.First().Type.FullTypeName;
                 return IsTypeValueAssignable(elementType, valueType, propertyValue.ElementInfo.SearchSpace);
             }
 

@@ -131,6 +131,10 @@ namespace Essential.Parser.ModelCheck.EssentialRules
 
            ICompositeType compositeType = essentialValidationContext.ResourceLocator.GetCompositeType(
                targetTypes[0].ElementInfo.FullQualifiedName, true);
+
+           if (compositeType == null) // composite type not found
+               return;
+
            PropertyDef property = LocateProperty(item, compositeType);
 
            if (property == null) // property not found

@@ -234,10 +234,12 @@ namespace Essential.Parser.ModelCheck.EssentialRules
                     // don't make sense to continue checking this property value
                     return false;
                 }                
+
+                // A single instance found through scope is type checked like a local one.
+                if (targetInstances.Count == 1)
+                    instance = targetInstances[0];
             }
             
-            // A reference found only through scope, and not locally, is accepted here without a
-            // type check.
             if (instance != null)
             {
                 if (!IsRefAssignable(ctx, typeOfProperty, instance))
