@@ -10,9 +10,8 @@ namespace Essential.Parser
         public static EncodingClass encodingClass = EncodingClass.unicode;
         public static UnicodeDetection unicodeDetection = UnicodeDetection.FirstCharIsAscii;
         /// <summary>
-        /// These are plain prefix literals with no word-boundary check. Because PrimitiveType is
-        /// tried before Name in TypeRef, a type name such as "integerKind" matches "int" and leaves
-        /// "egerKind" behind.
+        /// These are plain prefix literals with no word-boundary check; TypeRef checks that no
+        /// name character follows, so a type name such as "integerKind" is read as a Name.
         /// </summary>
         internal static OptimizedLiterals optimizedLiterals0 = new OptimizedLiterals(new string[] { "string", "bool", "int", "long", "char", "datetime", "date", "time", "decimal" });
 
@@ -104,9 +103,9 @@ namespace Essential.Parser
         }
         public  bool TypeRef() 
         {
-            // The order of the choices matters. Generic forms come first, then the fixed keywords,
-            // and Name is the fallback for user types.
-            return TreeNT((int)EEssentialPegParser.TypeRef, () => { return  ListType()|| DicType()|| PrimitiveType()|| Name();}); 
+            // The order of the choices matters. Generic forms come first, then the fixed keywords
+            // when no name character follows them, and Name is the fallback for user types.
+            return TreeNT((int)EEssentialPegParser.TypeRef, () => { return  ListType()|| DicType()|| And(() => { return PrimitiveType() && Not(() => { return In('A', 'Z', 'a', 'z', '0', '9') || OneOf("_"); }); })|| Name();}); 
         }
         public  bool ListType() 
         {
@@ -155,8 +154,9 @@ namespace Essential.Parser
         {
             // The order of the choices matters: DecimalLiteral must come before Integer, or "1.5"
             // would match Integer as "1" and leave ".5" unparsed. A char literal is a single
-            // character or escape between single quotes.
-            return TreeAST((int)EEssentialPegParser.Literal, () => { return StringLiteral()|| BoolLiteral()|| DecimalLiteral()|| Integer()|| And(() => {return OneOf("'")&& CharLiteral()&& OneOf("'");})|| TimeData(); }); 
+            // character or escape between single quotes. A bool literal must not be followed by a
+            // name character, so "trueFriend" is left to ValueRef.
+            return TreeAST((int)EEssentialPegParser.Literal, () => { return StringLiteral()|| And(() => { return BoolLiteral() && Not(() => { return In('A', 'Z', 'a', 'z', '0', '9') || OneOf("_"); }); })|| DecimalLiteral()|| Integer()|| And(() => {return OneOf("'")&& CharLiteral()&& OneOf("'");})|| TimeData(); }); 
          }
         public  bool TimeData() 
         {
@@ -263,9 +263,8 @@ namespace Essential.Parser
         }
         public  bool l_comment() 
         {
-            // The comment must end with a line break. A // comment on the last line with no
-            // trailing newline does not match here.
-            return And(() => { return Char('/', '/') && OptRepeat(() => { return (And(() => { return Not(() => { return OneOf("\n\r"); }) && Any(); })); }) && OneOf("\n\r"); });
+            // The comment ends with a line break or at the end of the file.
+            return And(() => { return Char('/', '/') && OptRepeat(() => { return (And(() => { return Not(() => { return OneOf("\n\r"); }) && Any(); })); }) && (OneOf("\n\r") || Not(() => { return Any(); })); });
         }
         public  bool c_comment() 
         {

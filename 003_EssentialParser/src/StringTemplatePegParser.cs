@@ -180,10 +180,9 @@ namespace Essential.Parser
         public bool S() { return OptRepeat(() => { return /* 140:[Comment, WhiteSpace] */ c_comment() || l_comment() || OneOf(" \n\r\t\v"); }); }
         public bool expect_file_end() { return /* 240:[] */  Not(() => { return /* 240:[] */  Any(); }) || Fatal("non-valid data before end of file"); }
         /// <summary>
-        /// A line comment must end with a newline character; one on the last line of a file without
-        /// a trailing newline does not match.
+        /// A line comment ends with a newline character or at the end of the file.
         /// </summary>
-        public bool l_comment() { return And(() => { return /* 243:[] */  Char('/', '/') && /* 243:[] */  OptRepeat(() => { return /* 243:[] */  And(() => { return /* 243:[] */  Not(() => { return /* 243:[] */  OneOf("\n\r"); }) && Any(); }); }) && /* 244:[] */  OneOf("\n\r"); }); }
+        public bool l_comment() { return And(() => { return /* 243:[] */  Char('/', '/') && /* 243:[] */  OptRepeat(() => { return /* 243:[] */  And(() => { return /* 243:[] */  Not(() => { return /* 243:[] */  OneOf("\n\r"); }) && Any(); }); }) && /* 244:[] */  (OneOf("\n\r") || Not(() => { return Any(); })); }); }
         public bool c_comment() { return And(() => { return /* 180:[] */  Char('/', '*') && (And(() => { return /* 180:[] */  OptRepeat(() => { return /* 180:[] */  And(() => { return /* 185:[] */  Not(() => { return /* 185:[] */  Char('*', '/'); }) && Any(); }); }) && /* 200:[] */  Char('*', '/'); }) || Fatal("comment not closed before end of file")); }); }
         /// <summary>
         /// In st_comment the scan stops before any "!$", so the comment's closing "!" must come

@@ -451,9 +451,8 @@ namespace Essential.Parser
 		}
 		public bool l_comment()
 		{
-			// A line comment must end with a newline character; a "//" comment on the last line
-			// with no trailing newline does not match.
-			return And(() =>Char('/', '/')&&OptRepeat(() =>And(() =>Not(() =>OneOf("\n\r"))&&Any()))&&OneOf("\n\r"));
+			// A line comment ends with a newline character or at the end of the file.
+			return And(() =>Char('/', '/')&&OptRepeat(() =>And(() =>Not(() =>OneOf("\n\r"))&&Any()))&&(OneOf("\n\r")||Not(() =>Any())));
 		}
 		public bool c_comment()
 		{

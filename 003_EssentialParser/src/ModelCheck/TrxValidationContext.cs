@@ -265,11 +265,11 @@ namespace Essential.Parser.ModelCheck
                 }
                 else if (rDot != null)
                 {
-                    rTermExp = rDot.Left;
+                    rTermExp = rDot;
                 }
                 // The whole right path is resolved against the left type; the result is stored on
-                // the first right-hand term, and the recursive call then returns that cached
-                // value. For a.b.c the result lands on b.
+                // the right-hand part, and the recursive call then returns that cached value. For
+                // a.b.c the result lands on b.c, whose type is that of c.
                 var rts = GetTypeOfPropertyInType(leftType, dotExp.Right, exp);
                 if (!string.IsNullOrEmpty(rts) && rTermExp != null)
                 {
