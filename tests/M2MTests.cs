@@ -60,6 +60,37 @@ namespace Conv {
         }
 
         [Fact]
+        public void M2MTakesBoolAndIntDerivesPlainNamesComparesWithNullAndFailsWithoutMainRule()
+        {
+            var p = new TestProject(
+                "m.meta", "namespace Hr { class Emp { string Name; Emp ? Boss; } }\nnamespace Dir { class Card { string Text; } class Person { string Rank; Card Badge; } }",
+                "d.ess", "using Hr;\nnamespace Data { Emp dana { Name = \"Dana\"; } Emp ann { Name = \"Ann\"; Boss = dana; } }",
+                "t.trx", @"using Hr;
+using Dir;
+namespace Conv {
+  m2m_transformation Person ToPerson(Emp e, bool b, int n) {
+    Person p << Emp e { p.Badge = Card << e; if (e.Boss == null) { p.Rank = ""top""; } if (e.Boss != null) { p.Rank = ""sub""; } }
+    Card c << Emp e { c.Text = e.Name; }
+  }
+  m2m_transformation Card NoMain(Emp e) { Person p << Emp e { p.Rank = e.Name; } }
+  transformation Main() { Emp a = Data.ann; Emp d = Data.dana; Person pa = ToPerson(a, true, 2); Person pd = ToPerson(d, false, 0); pa > ""a.ess""; pd > ""d.ess""; }
+  transformation Fail() { Emp a = Data.ann; Card c = NoMain(a); c > ""c.ess""; }
+}
+");
+            var output = Path.Combine(p.Folder, "out");
+            var run = p.Manager.GetTransformationContextForTrx(output, "Conv.Main");
+            var fail = p.Manager.GetTransformationContextForTrx(output, "Conv.Fail");
+
+            Assert.True(p.Manager.ValidateProject(), p.Output);
+            Assert.True(run.IsValid && run.Execute(), p.Output);
+            Assert.Matches("(?s)Text = \"Ann\";.*Rank = \"sub\"", File.ReadAllText(Path.Combine(output, "a.ess")));
+            Assert.Matches("(?s)Text = \"Dana\";.*Rank = \"top\"", File.ReadAllText(Path.Combine(output, "d.ess")));
+            Assert.True(fail.IsValid);
+            Assert.False(fail.Execute());
+            Assert.Contains("Transformation NoMain() has no rule producing Card.", p.Output);
+        }
+
+        [Fact]
         public void WhereClauseComparesNumbers()
         {
             var p = new TestProject(

@@ -66,7 +66,8 @@ namespace Essential.Runtime.TransformationInterpreter
 			foreach (FormalParam transP in Trx.FormalParams)
 			{	object value = GetActualParameter(index++);
 				// Type check compares type names case-insensitively; an EL.Instance is checked by
-				// its declared type name, any other value by its CLR type name.
+				// its declared type name, any other value by its CLR type name, and bool and
+				// numbers as in ValueIsAsignable.
 				if (value != null && !ValueIsAsignable(transP.Type.FullText, value, transP))
 				{	Log.WriteLine(EOutputMessageSource.Interpreter,
 					"Error: In transformation {0}(). Param {1} has type {2} and value provided has type {3}.",
@@ -88,11 +89,12 @@ namespace Essential.Runtime.TransformationInterpreter
         #region Execute Operations
 
 		/// <summary>
-		/// Entry point. Increments DeepLevel on entry and decrements it in finally, so nested
+		/// Entry point. Increments DeepLevel on entry and restores it in finally, so nested
 		/// executions indent their log lines one space deeper per level.
 		/// </summary>
 		public object Execute()
 		{	IList<EL.Instance> returns = null;
+			int deepLevel = Settings.DeepLevel;
 			Settings.DeepLevel++;
 
 			// At the outermost level the start message is always logged; deeper levels log only
@@ -110,33 +112,37 @@ namespace Essential.Runtime.TransformationInterpreter
 			this.CurrentNameSpace = new EL.NameSpace();			
 			this.CurrentNameSpace.Name = "NS" + this.ResourceLocator.GetUniqueId();
 			this.OutputModel.NameSpaces.Add(this.CurrentNameSpace);
-			// This return leaves the three scopes open and DeepLevel incremented, because it runs
-			// before the try/finally that unwinds them.
-			if (!ResolveFormalParameters())
-				return null;
-			M2MRule rule;
-			// The main rule is the first rule whose target type text equals the transformation's
-			// return type text; if none matches, rule is null and ExecuteRule throws, which the
-			// catch below only logs.
-			rule = SelectMainRule(Trx);			
-			IList<object> ActualParameters = BuildParametersForRule(rule, Parameters);
-			
+			M2MRule rule = null;
+			// Parameters and the main rule are resolved inside the try, so the finally block
+			// unwinds the scopes and DeepLevel when they fail. A failure is logged and reaches the
+			// caller as a TrxRuntimeException, so its run fails.
 			try
-			{   returns = ExecuteRule(rule, ActualParameters);
+			{   if (!ResolveFormalParameters())
+					throw new TrxRuntimeException("Transformation {0}() can not run with the parameters passed.", Trx.Name);
+				// The main rule is the first rule whose target type text equals the transformation's
+				// return type text.
+				rule = SelectMainRule(Trx);			
+				if (rule == null)
+					throw new TrxRuntimeException("Transformation {0}() has no rule producing {1}.", Trx.Name, Trx.ReturnType.FullText);
+				IList<object> ActualParameters = BuildParametersForRule(rule, Parameters);
+				returns = ExecuteRule(rule, ActualParameters);
 			}
 			catch(TrxRuntimeException ex1)			
 			{	Log.WriteLine(EOutputMessageSource.Interpreter, "Runtime Error: in {0}.\n{1}\n{2}", 
-				rule.Span, ex1.Message, ex1.StackTrace);
+				rule != null ? rule.Span : Trx.Span, ex1.Message, ex1.StackTrace);
+				throw;
 			}
 			catch (Exception ex2)
 			{	Log.WriteLine(EOutputMessageSource.Interpreter, "Error: in {0}.\n{1}",
-				rule.Span, ex2.Message);
+				rule != null ? rule.Span : Trx.Span, ex2.Message);
+				throw new TrxRuntimeException(ex2.Message, ex2);
 			}
 			finally
 			{	SymbolTable.LeavingScope();
 				SymbolTable.LeavingScope();
 				SymbolTable.LeavingScope();
-				Settings.DeepLevel--;
+				// Restored rather than decremented, so a rule that failed half-way leaves no level behind.
+				Settings.DeepLevel = deepLevel;
 			}
 
 
@@ -144,8 +150,7 @@ namespace Essential.Runtime.TransformationInterpreter
 			//y recursos.
 
 			AddUsingNamespacesToModel(OutputModel, Trx);
-			// Runs after the rule, even when it failed, so a partial output model is still built
-			// and registered.
+			// Runs only after the rule succeeded; a failure has left by the throw above.
 			ModelInfoBuilder.BuildModel(OutputModel);
 			
 			
@@ -160,8 +165,8 @@ namespace Essential.Runtime.TransformationInterpreter
 			ResourceLocator.AddParsedFileModel(nsToExport, OutputModel, true);
 			
 			// A single result is unwrapped to the bare instance, so callers get an EL.Instance for
-			// one result and an IList for zero or several, or null when the rule failed or
-			// returned an empty return.
+			// one result and an IList for zero or several, or null when the rule returned an
+			// empty return.
 			if (returns != null && returns.Count == 1)
 					return returns[0];
 
@@ -797,6 +802,12 @@ namespace Essential.Runtime.TransformationInterpreter
                 // A reference property gives a list of instances; its first item is derived.
                 if (ins1 == null && derived is IList<EL.Instance>)
                     ins1 = ((IList<EL.Instance>)derived)[0];
+                // A plain name gives the instance of its symbol, as in a forall derive; a derive of
+                // nothing, such as an unset reference, gives nothing.
+                if (ins1 == null && derived is string && this.SymbolTable.ContainsKey((string)derived))
+                    ins1 = this.SymbolTable[(string)derived].Value as EL.Instance;
+                if (ins1 == null)
+                    return null;
                 // The target type comes from ReturnType, set by the enclosing value transfer, so a
                 // derive works only inside an assignment.
                 M2MRule rule = SelectRuleToApply(this.SymbolTable.ReturnType as IType, ins1.Type);        
@@ -923,9 +934,7 @@ namespace Essential.Runtime.TransformationInterpreter
 						object innerObject = GetValueOfProperty(ins0, incomingProp);
 						return EvaluateExpressionOn(innerObject, dotId.Right);                       
 					}
-					// A non-terminal on the left of a nested dot yields this text instead of
-					// failing, and it travels on as an ordinary string value.
-					return "undef_term (TerminalExpression expected under DOtIdExpression)";
+					throw new TrxRuntimeException("TerminalExpression expected under DotIdExpression: '{0}' at {1}", dotId.FullText, dotId.Span.ToString());
 				}
 			}
 			return null;
@@ -1158,8 +1167,9 @@ namespace Essential.Runtime.TransformationInterpreter
 		/// <returns></returns>
 		static private bool? ResolveComparerOperator(RelationalExpression exp, 
 			string oper, object leftValue, object rightValue)
-		{	if (leftValue == null || rightValue == null)
-				return false;
+		{	// A null operand equals only null, and no ordering holds with it.
+			if (leftValue == null || rightValue == null)
+				return (oper == "==" || oper == "!=") ? (leftValue == rightValue) == (oper == "==") : false;
 			// Two strings are compared culture-invariantly no matter what the declared type of the
 			// left operand is.
 			if ((leftValue as string != null) && (rightValue as string != null))
@@ -1282,6 +1292,9 @@ namespace Essential.Runtime.TransformationInterpreter
 			if (string.IsNullOrEmpty(valueType))
 				throw new TrxRuntimeException("Type undefined at {0}", position.Span.ToString());
 			if (targetRefType.Equals(valueType, StringComparison.OrdinalIgnoreCase))
+				return true;
+			// bool values are Boolean, and number literals evaluate to decimal
+			if ((targetRefType == "bool" && value is bool) || ((targetRefType == "int" || targetRefType == "long") && value is decimal))
 				return true;
 			return false;
 		}
