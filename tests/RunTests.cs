@@ -1,6 +1,7 @@
 using System;
 using System.IO;
 using System.Linq;
+using Essential.Runtime.TransformationInterpreter;
 using Xunit;
 
 namespace Essential.Tests
@@ -97,6 +98,17 @@ namespace Stock { Author woolf { Name = ""Virginia Woolf""; } Author darwin { Na
             Assert.True(p.Manager.ValidateProject(), p.Output);
             Assert.True(run.IsValid && run.Execute(), p.Output);
             Assert.Equal("2:The Waves by Virginia Woolf;Origin by Charles Darwin;", File.ReadAllText(Path.Combine(output, "report.txt")));
+        }
+
+        [Fact]
+        public void RunsWithoutProjectBasePath()
+        {
+            var p = Project();
+            var output = Path.Combine(p.Folder, "out");
+            var run = new TrxInterpreter(new TrxInterpreterSettings { TransformationId = "G.Main", BaseOutputDir = output }, p, p.Manager.ResourceLocator);
+
+            Assert.True(run.IsValid && run.Execute(), p.Output);
+            Assert.Equal("note B", File.ReadAllText(Path.Combine(output, "new.txt")));
         }
 
         [Fact]

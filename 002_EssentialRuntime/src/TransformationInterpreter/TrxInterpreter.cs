@@ -118,8 +118,8 @@ namespace Essential.Runtime.TransformationInterpreter
         }
 
         /// <summary>
-        /// Only the transformation id and output directory are required; the project base path is
-        /// not checked here, yet Execute combines it into a path.
+        /// Only the transformation id and output directory are required; without a project base
+        /// path Execute loads no userEscapes.
         /// </summary>
         public bool IsValid()
         {
@@ -249,9 +249,9 @@ namespace Essential.Runtime.TransformationInterpreter
 
             //! Load external libraries before anything else
             LibraryManager = new UserEscape.ExternalLibraryManager();
-            // Libraries are loaded from a userEscapes folder under the project base path; a null
-            // base path makes Path.Combine throw.
-            LibraryManager.ScanAdnLoadLibrariesFromDirectory(Path.Combine(options.ProjectBasePath, "userEscapes"));
+            // Libraries are loaded from a userEscapes folder under the project base path, if any.
+            if (!String.IsNullOrEmpty(options.ProjectBasePath))
+                LibraryManager.ScanAdnLoadLibrariesFromDirectory(Path.Combine(options.ProjectBasePath, "userEscapes"));
 
             bool result = trexec.Execute();
 
