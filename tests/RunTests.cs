@@ -27,7 +27,7 @@ namespace G {
     }
     Sub(b);
   }
-  transformation Sub(Box b) { T.note(b) |> ""note.txt""; T.note(b) |> ""new.txt""; }
+  transformation Sub(Box b) { b > ""b.ess""; T.note(b) |> ""note.txt""; T.note(b) |> ""new.txt""; }
 }
 "
             };
@@ -109,6 +109,19 @@ namespace Stock { Author woolf { Name = ""Virginia Woolf""; } Author darwin { Na
 
             Assert.True(run.IsValid && run.Execute(), p.Output);
             Assert.Equal("note B", File.ReadAllText(Path.Combine(output, "new.txt")));
+        }
+
+        [Fact]
+        public void UnwritableTargetInACalledTransformationFailsTheRun()
+        {
+            foreach (var folderInTheWay in new[] { "out/note.txt/x", "out/b.ess/x" })
+            {
+                var p = Project(folderInTheWay, "");
+                var run = p.Manager.GetTransformationContextForTrx(Path.Combine(p.Folder, "out"), "G.Main");
+
+                Assert.True(run.IsValid);
+                Assert.False(run.Execute(), p.Output);
+            }
         }
 
         [Fact]

@@ -120,7 +120,8 @@ namespace Essential.Runtime.TransformationInterpreter
 
 
             // DeepLevel is shared through _settings with every nested executor, so it drives both
-            // indentation and the top-level check just below.
+            // indentation and the top-level check just below; a failure restores it to deepLevel.
+            int deepLevel = _settings.DeepLevel;
             _settings.DeepLevel++;
 
             // The top-level transformation (depth 1) is always logged; nested ones are logged only
@@ -139,7 +140,10 @@ namespace Essential.Runtime.TransformationInterpreter
 
             // allocate formal parameters
             if (!ResolveFormalParameters())
+            {
+                _settings.DeepLevel = deepLevel;
                 return false;
+            }
 
             // evaluates statements
             foreach (var statement in _trx.Statements)
@@ -153,6 +157,7 @@ namespace Essential.Runtime.TransformationInterpreter
                 catch (TrxRuntimeException trxRtex)
                 {
                     _log.WriteLine(EOutputMessageSource.MsTransform, "Runtime Error: in {0}.\n{1}\n{2}", statement.Span.ToString(), trxRtex.Message, trxRtex.StackTrace);
+                    _settings.DeepLevel = deepLevel;
                     return false;
                 }
             }
@@ -622,6 +627,7 @@ namespace Essential.Runtime.TransformationInterpreter
             catch (Exception ex)
             {
                 _log.WriteLine(EOutputMessageSource.MsTransform, "ERROR {0}\n", ex.Message);
+                throw new TrxRuntimeException(ex.Message, ex);
             }
 
             _settings.DeepLevel--;
@@ -713,9 +719,10 @@ namespace Essential.Runtime.TransformationInterpreter
 
             //actual call
             TrxExecutor executor = new TrxExecutor(transformation, _settings, _resourceLocator, _log, actualParams);
-            // The boolean result is ignored, so a failed sub-transformation does not stop the
-            // caller; its errors only reach the log.
-            executor.Execute();
+            // A failed sub-transformation stops the caller as a runtime error; its own errors are
+            // already in the log.
+            if (!executor.Execute())
+                throw new TrxRuntimeException("Transformation {0}() failed.", sts.TrxName);
 
             _settings.DeepLevel--;
         }
@@ -797,6 +804,7 @@ namespace Essential.Runtime.TransformationInterpreter
             {
                 _log.WriteLine(EOutputMessageSource.MsTransform, "{0}Unable to write in file: {1} due to {2}\n{3}", IdentLevel(), targetPath
                                                                         , ex.Message, ex.StackTrace);
+                throw new TrxRuntimeException(ex.Message, ex);
             }
 
             _settings.DeepLevel--;
