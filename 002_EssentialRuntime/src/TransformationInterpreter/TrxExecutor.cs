@@ -89,7 +89,7 @@ namespace Essential.Runtime.TransformationInterpreter
         public bool Execute()
         {
             // predefined transformation: Clone()
-            if (IsPredefinedTransformation(_trx.Name, "Clone"))
+            if (IsPredefinedTransformation(_trx, "Clone"))
             {
                 // Clone and Expand open only a single scope and never touch DeepLevel, unlike user
                 // transformations, which open three scopes below.
@@ -106,7 +106,7 @@ namespace Essential.Runtime.TransformationInterpreter
             }
 
             // predefined transformation: Expand()
-            if (IsPredefinedTransformation(_trx.Name, "Expand"))
+            if (IsPredefinedTransformation(_trx, "Expand"))
             {
                 _symbolTable.EnteringNewScope(EDefinitionScope.TransformationBlock);
 
@@ -353,7 +353,7 @@ namespace Essential.Runtime.TransformationInterpreter
                 if (actualParam != null
                     && !ValueIsAsignable(formaParam.Type.FullText, actualParam, formaParam))
                 {
-                    _log.WriteLine(EOutputMessageSource.MsTransform, "Error: In transformation {0}(). Param {1} has type {1} and value provided has type {2}."
+                    _log.WriteLine(EOutputMessageSource.MsTransform, "Error: In transformation {0}(). Param {1} has type {2} and value provided has type {3}."
                                                             , _trx.Name, formaParam.Name, formaParam.Type.FullText, actualParam.GetType().Name);
                     return false;
                 }
@@ -863,9 +863,10 @@ namespace Essential.Runtime.TransformationInterpreter
         #endregion SerializeModelStatement
 
         #region predefined transformations
-        private static bool IsPredefinedTransformation(string trxName, string predefinedName)
+        private static bool IsPredefinedTransformation(Transformation trx, string predefinedName)
         {
-            return trxName.Equals(predefinedName);
+            // The predefined object itself, so a model transformation of the same name runs its own statements.
+            return trx == FindPredefinedTransformation(predefinedName);
         }
 
         /// <summary>
@@ -1380,7 +1381,7 @@ namespace Essential.Runtime.TransformationInterpreter
                         var objOfAtt = GetValueOfProperty(insRoot, property);
                         return EvaluateExpressionOn(objOfAtt, dom.Right);
                     }
-                    return "undef_term (TerminalExpression expected under DOtIdExpression)";
+                    throw new TrxRuntimeException("TerminalExpression expected under DotIdExpression: '{0}' at {1}", dom.FullText, dom.Span.ToString());
                 }
             }
 
