@@ -29,7 +29,8 @@ namespace Essential.Tests
         public void PluginIsDeployedAndRunOnAProject()
         {
             var user = new TestProject("types.meta",
-                "namespace Shop { class Product { string Name; decimal Price; } enum Kind { Food, Tools } }\nnamespace Sales { class Order { int Count; } }");
+                "namespace Shop { class Product { string Name; decimal Price; } enum Kind { Food, Tools } }\nnamespace Sales { class Order { int Count; } }",
+                "more.meta", "namespace Sales { class Product { int Id; } enum Kind { Open } }");
             var generator = Generator(Example("plugin/typelist.essprj"), user);
             Assert.True(generator.AreSettingsValid);
             generator.Execute();
@@ -41,7 +42,8 @@ namespace Essential.Tests
 
             var text = File.ReadAllText(Path.Combine(user.Folder, "out", "types.txt"));
             Assert.Equal("Types listed by TypeList 1.0\nnamespace Shop\n  class Product\n    Name : string 1:1\n    Price : decimal 1:1\n"
-                + "  enum Kind { Food, Tools }\nnamespace Sales\n  class Order\n    Count : int 1:1\n", text);
+                + "  enum Kind { Food, Tools }\nnamespace Sales\n  class Order\n    Count : int 1:1\n"
+                + "namespace Sales\n  class Product\n    Id : int 1:1\n  enum Kind { Open }\n", text);
         }
 
         [Fact]

@@ -42,8 +42,8 @@ namespace Essential.Runtime.Plugins
             var root = new NameSpace() { Name = "Model" };
             model.NameSpaces.Add(root);
 
-            // Definitions are keyed by simple name, so a type or enum with the same name in
-            // another namespace replaces the earlier one; the last one found wins.
+            // Definitions are keyed by full name and namespaces by element, so a name used in two
+            // namespaces, or a namespace split over two files, keeps every definition.
             foreach (var ns in ResourceLocator.LocateModelElementByType<NameSpace>(new List<string> {"*"}))
             {
                 bool hasDefinition = false;
@@ -54,12 +54,12 @@ namespace Essential.Runtime.Plugins
                     IEnumDef enumDef = def as IEnumDef;
                     if (type != null)
                     {
-                        this.types[type.Name] = type;
+                        this.types[type.ElementInfo.FullQualifiedName] = type;
                         hasDefinition = true;
                     }
                     else if (enumDef != null)
                     {
-                        this.enums[enumDef.Name] = enumDef;
+                        this.enums[enumDef.ElementInfo.FullQualifiedName] = enumDef;
                         hasDefinition = true;
                     }
                 }
@@ -68,7 +68,7 @@ namespace Essential.Runtime.Plugins
                 // number.
                 if (hasDefinition)
                 {
-                    nsDic[ns.Name] = ns;
+                    nsDic[ns.UniqueId.ToString()] = ns;
                 }
             }
             
