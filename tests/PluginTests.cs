@@ -1,5 +1,6 @@
 using System;
 using System.IO;
+using System.Linq;
 using Essential.Model.Project;
 using Essential.Runtime;
 using Essential.Runtime.Plugins;
@@ -55,6 +56,11 @@ namespace Essential.Tests
             generator.ReportErrors();
             Assert.Equal(new[] { "Metamodel 'Essential.Metamodel' not found!", "Metamodel 'Essential.Plugin' not found!",
                 "Namespace 'Manifest' not found!", "Entrypoint transformation 'Plugin.ConvertMetamodel(model, plugin)' not found!" }, log.Lines);
+
+            var noProject = new PluginGenerator(log.Folder, null, log, null);
+            noProject.Execute();
+            noProject.ReportErrors();
+            Assert.Equal("Project not found!", log.Lines.Last());
         }
     }
 }

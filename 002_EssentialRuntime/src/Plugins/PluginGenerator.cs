@@ -33,8 +33,8 @@ namespace Essential.Runtime.Plugins
             pluginProject = project;
             log = outputService;
             this.ResourceLocator = resourceLocator;
-            // A null project is recorded as an error here, but DeployPlugin still reads the
-            // project and does not check this list.
+            // A null project is recorded as an error here; DeployPlugin then copies nothing and
+            // ReportErrors shows it.
             if (pluginProject == null) errors.Add("Project not found!");
         }
 
@@ -94,6 +94,7 @@ namespace Essential.Runtime.Plugins
         /// </summary>
         private void DeployPlugin()
         {
+            if (pluginProject == null) return;
             // Copia masiva de carpetas.
             DirectoryInfo originDir = new DirectoryInfo(pluginProject.LoadFromDirectory);
             DirectoryInfo destinationDir = new DirectoryInfo(Path.Combine(PluginsRootDirectory, pluginProject.Name));
@@ -175,14 +176,15 @@ namespace Essential.Runtime.Plugins
 
             CompilerResults cr = provider.CompileAssemblyFromSource(cp, sourceCode);
 
-            // Any entry in Errors, warnings included, stops the success message from being logged.
+            // Every entry in Errors is logged, warnings included; only errors stop the success
+            // message from being logged.
             if (cr.Errors.Count > 0)
             {
                 foreach (CompilerError ce in cr.Errors)
                 {
                     log.WriteLine(EOutputMessageSource.CodeGeneration, "{0}", ce.ToString());
                 }
-                return;
+                if (cr.Errors.HasErrors) return;
             }
             log.WriteLine(EOutputMessageSource.CodeGeneration, "Assembly generated: {0}", outputFile);
         }
