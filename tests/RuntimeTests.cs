@@ -87,6 +87,7 @@ namespace Data {
             tracker.Link(ann, "Friends", bob);
             tracker.Link(ann, "Friends", cid);
             tracker.Link(bob, "Friends", cid);
+            Assert.Equal(new[] { 3, 3 }, new[] { tracker.GetDirectLinksInNamespace("People").Count, tracker.GetOppositeLinksInNamespace("People").Count });
 
             Assert.Equal(new[] { ann, bob }, tracker.GetOppositeLinksFor(cid).Select(l => l.Source));
             tracker.Unlink(ann, "Friends", bob);

@@ -340,9 +340,9 @@ namespace Essential.Runtime
 
 			foreach (string key in _dicDirectLink.Keys)
 			{
-				// Replacing the namespace with a marker keeps only keys that begin with it and
-				// have no further dot, e.g. namespace a.b matches a.b.x but not a.b.x.y.
-				string sName = key.Replace(nameSpace, "#");
+				// Replacing the namespace and its dot with a marker keeps only keys that begin with
+				// it and have no further dot, e.g. namespace a.b matches a.b.x but not a.b.x.y.
+				string sName = key.StartsWith(nameSpace + ".", StringComparison.Ordinal) ? "#" + key.Substring(nameSpace.Length + 1) : key;
 
 				if (sName.StartsWith("#", StringComparison.Ordinal) && !sName.Contains("."))
 				{
@@ -362,7 +362,7 @@ namespace Essential.Runtime
 
 			foreach (string key in _dicOppositeLink.Keys)
 			{
-				string sName = key.Replace(nameSpace, "#");
+				string sName = key.StartsWith(nameSpace + ".", StringComparison.Ordinal) ? "#" + key.Substring(nameSpace.Length + 1) : key;
 
 				if (sName.StartsWith("#", StringComparison.Ordinal) && !sName.Contains("."))
 				{
