@@ -73,34 +73,41 @@ namespace Essential.Runtime.Packages
             strip++;
 
             ZipOutputStream zipStream = new ZipOutputStream(File.Create(outputPathAndFile));
-            if (password != null && password != String.Empty)
+            try
             {
-                zipStream.Password = password;
-            }
-            // 9 is the highest deflate compression level.
-            zipStream.SetLevel(09);
-
-            ZipEntry entry;
-            byte[] buffer;
-            foreach (string s in files)
-            {
-                entry = new ZipEntry(s.Remove(0, strip));
-                zipStream.PutNextEntry(entry);
-
-                //Are we dealing with a file, or a "Directory"? if is a directory we only put the directory as an entry with no attached data
-
-                if (!s.EndsWith("/"))
+                if (password != null && password != String.Empty)
                 {
-                    FileStream fs = File.OpenRead(s);
-                    // The whole file is read into memory at once.
-                    buffer = new byte[fs.Length];
-                    fs.Read(buffer, 0, buffer.Length);
-                    zipStream.Write(buffer, 0, buffer.Length);
-                    fs.Close();
+                    zipStream.Password = password;
                 }
+                // 9 is the highest deflate compression level.
+                zipStream.SetLevel(09);
+
+                ZipEntry entry;
+                byte[] buffer;
+                foreach (string s in files)
+                {
+                    entry = new ZipEntry(s.Remove(0, strip));
+                    zipStream.PutNextEntry(entry);
+
+                    //Are we dealing with a file, or a "Directory"? if is a directory we only put the directory as an entry with no attached data
+
+                    if (!s.EndsWith("/"))
+                    {
+                        using (FileStream fs = File.OpenRead(s))
+                        {
+                            // The whole file is read into memory at once.
+                            buffer = new byte[fs.Length];
+                            fs.Read(buffer, 0, buffer.Length);
+                            zipStream.Write(buffer, 0, buffer.Length);
+                        }
+                    }
+                }
+                zipStream.Finish();
             }
-            zipStream.Finish();
-            zipStream.Close();
+            finally
+            {
+                zipStream.Close();
+            }
         }
 
         /// <summary>
@@ -138,62 +145,69 @@ namespace Essential.Runtime.Packages
         private static void UnZipFiles(string zipPathAndFile, string outputFolder, string password, bool deleteZipFile)
         {
             ZipInputStream inputStream = new ZipInputStream(File.OpenRead(zipPathAndFile));
-            if (password != null && password != String.Empty)
+            try
             {
-                inputStream.Password = password;
+                if (password != null && password != String.Empty)
+                {
+                    inputStream.Password = password;
+                }
+                ZipEntry entry;
+                // The trailing separator makes the prefix check below reject sibling folders such as
+                // "outX" when outputFolder is "out".
+                string baseFullPath = Path.GetFullPath(outputFolder + Path.DirectorySeparatorChar);
+                while ((entry = inputStream.GetNextEntry()) != null)
+                {
+                    string directoryName = outputFolder;
+                    string fileName = Path.GetFileName(entry.Name);
+
+                    // Create directory 
+                    if (directoryName != "")
+                    {
+                        Directory.CreateDirectory(directoryName);
+                    }
+
+                    // Directory entries and any entry whose name contains ".ini" are skipped.
+                    if (fileName != String.Empty && entry.Name.IndexOf(".ini") < 0)
+                    {
+                        // Rooted names and names that resolve outside outputFolder are skipped, so
+                        // every write stays inside the target folder.
+                        if (Path.IsPathRooted(entry.Name))
+                        {
+                            continue;
+                        }
+                        // Removes a space that directly follows a separator.
+                        string fullPath = Path.Combine(directoryName, entry.Name).Replace(Path.DirectorySeparatorChar + " ", Path.DirectorySeparatorChar.ToString());
+                        if (!Path.GetFullPath(fullPath).StartsWith(baseFullPath, StringComparison.OrdinalIgnoreCase))
+                        {
+                            continue;
+                        }
+                        string fullDirPath = Path.GetDirectoryName(fullPath);
+                        if (!Directory.Exists(fullDirPath)) Directory.CreateDirectory(fullDirPath);
+
+                        using (FileStream fs = File.Create(fullPath))
+                        {
+                            int size = 2048;
+                            byte[] data = new byte[2048];
+                            while (true)
+                            {
+                                size = inputStream.Read(data, 0, data.Length);
+                                if (size > 0)
+                                {
+                                    fs.Write(data, 0, size);
+                                }
+                                else
+                                {
+                                    break;
+                                }
+                            }
+                        }
+                    }
+                }
             }
-            ZipEntry entry;
-            // The trailing separator makes the prefix check below reject sibling folders such as
-            // "outX" when outputFolder is "out".
-            string baseFullPath = Path.GetFullPath(outputFolder + Path.DirectorySeparatorChar);
-            while ((entry = inputStream.GetNextEntry()) != null)
+            finally
             {
-                string directoryName = outputFolder;
-                string fileName = Path.GetFileName(entry.Name);
-
-                // Create directory 
-                if (directoryName != "")
-                {
-                    Directory.CreateDirectory(directoryName);
-                }
-
-                // Directory entries and any entry whose name contains ".ini" are skipped.
-                if (fileName != String.Empty && entry.Name.IndexOf(".ini") < 0)
-                {
-                    // Rooted names and names that resolve outside outputFolder are skipped, so
-                    // every write stays inside the target folder.
-                    if (Path.IsPathRooted(entry.Name))
-                    {
-                        continue;
-                    }
-                    // Removes a space that directly follows a separator.
-                    string fullPath = Path.Combine(directoryName, entry.Name).Replace(Path.DirectorySeparatorChar + " ", Path.DirectorySeparatorChar.ToString());
-                    if (!Path.GetFullPath(fullPath).StartsWith(baseFullPath, StringComparison.OrdinalIgnoreCase))
-                    {
-                        continue;
-                    }
-                    string fullDirPath = Path.GetDirectoryName(fullPath);
-                    if (!Directory.Exists(fullDirPath)) Directory.CreateDirectory(fullDirPath);
-
-                    FileStream fs = File.Create(fullPath);
-                    int size = 2048;
-                    byte[] data = new byte[2048];
-                    while (true)
-                    {
-                        size = inputStream.Read(data, 0, data.Length);
-                        if (size > 0)
-                        {
-                            fs.Write(data, 0, size);
-                        }
-                        else
-                        {
-                            break;
-                        }
-                    }
-                    fs.Close();
-                }
+                inputStream.Close();
             }
-            inputStream.Close();
             if (deleteZipFile)
             {
                 File.Delete(zipPathAndFile);

@@ -179,9 +179,10 @@ namespace Essential.Runtime.TransformationInterpreter
                 foreach (string variable in Replaces.Keys) {
                     // Each key is put between EscapePrefix and EscapePostFix and read as a regex,
                     // so with the defaults the key "name" matches the text "$name$". A key with
-                    // regex metacharacters in it matches as a pattern, not as literal text.
+                    // regex metacharacters in it matches as a pattern, not as literal text; the
+                    // value is written as it is.
                     var r = new Regex(EscapePrefix + "(" + variable + ")" + EscapePostFix);
-                    contents = r.Replace(contents, Replaces[variable]);
+                    contents = r.Replace(contents, Replaces[variable].Replace("$", "$$"));
                 }
 
             // The same encoding is used for reading and writing, so the file keeps its encoding.

@@ -215,7 +215,7 @@ namespace Essential.Runtime.UserEscape
         {
             byte[] bytes;
 
-            using (FileStream fs = new FileStream(filename, FileMode.Open))
+            using (FileStream fs = new FileStream(filename, FileMode.Open, FileAccess.Read))
             {
                 // The whole file is read into a single buffer, and the int cast limits it to under
                 // 2 GB.
