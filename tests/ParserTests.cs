@@ -54,6 +54,7 @@ namespace Gen {
   ext ::= [""a"":""b"", default: ""c""]
   transformation Main(Item it) {
     Item last;
+    bool trueCount = falseHits;
     foreach (Item x in it.Items) {
       Web.page(x) > ""out/$x.Name$.html"";
     }
@@ -64,6 +65,7 @@ namespace Gen {
       d.Parts = [Part << i.Items];
       d.Title = f(i.Name, i.Code);
       d.Hidden = !!i.Ok;
+      d.Kind = nullable;
     }
   }
 }
@@ -78,14 +80,16 @@ namespace Gen {
             Assert.Equal("Main", main.Name);
             var statements = main.Statements.ToList();
             Assert.Null(((Trx.DeclarationStatement)statements[0]).InitExpression);
-            var apply = (Trx.ApplyTemplateStatement)((Trx.ForeachStatement)statements[1]).Statements.Single();
+            Assert.Equal("falseHits", ((Trx.DeclarationStatement)statements[1]).InitExpression.FullText.Trim());
+            var apply = (Trx.ApplyTemplateStatement)((Trx.ForeachStatement)statements[2]).Statements.Single();
             Assert.Equal(3, ((Trx.TemplatedStringExpresion)apply.File).Chunks.Count);
-            Assert.Equal("page", ((Trx.ApplyTemplateStatement)statements[2]).TemplateCall.Ref.FullText);
+            Assert.Equal("page", ((Trx.ApplyTemplateStatement)statements[3]).TemplateCall.Ref.FullText);
             var rule = ((Trx.M2MTransformation)defs[2]).Rules.Single();
             var stmts = rule.Statements.Cast<Trx.ValueTransferStatement>().ToList();
             Assert.IsType<Trx.DeriveExpression>(((Trx.ListBuilderExpression)stmts[0].Expression).Expression);
             Assert.Equal(2, ((Trx.CallExpression)stmts[1].Expression).Arguments.Count);
             Assert.Equal("!", ((Trx.RelationalExpression)((Trx.RelationalExpression)stmts[2].Expression).Left).Operator);
+            Assert.IsNotType<Trx.NullLiteral>(stmts[3].Expression);
         }
 
         [Fact]

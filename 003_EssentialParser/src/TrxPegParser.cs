@@ -417,7 +417,8 @@ namespace Essential.Parser
 		}
 		public bool BooleanLiteral()
 		{
-			return TreeNT(600, () =>Char('t', 'r', 'u', 'e')||Char('f', 'a', 'l', 's', 'e'));
+			// Not followed by a name character, so "trueCount" is left to DotId.
+			return TreeNT(600, () =>And(() =>(Char('t', 'r', 'u', 'e')||Char('f', 'a', 'l', 's', 'e'))&&Not(() =>In('A','Z','a','z','0','9')||OneOf("_"))));
 		}
 		public bool NumericLiteral()
 		{
@@ -440,7 +441,7 @@ namespace Essential.Parser
 		}
 		public bool Null()
 		{
-			return TreeNT(605, () =>Char('n', 'u', 'l', 'l'));
+			return TreeNT(605, () =>And(() =>Char('n', 'u', 'l', 'l')&&Not(() =>In('A','Z','a','z','0','9')||OneOf("_"))));
 		}
 		public bool S()
 		{
