@@ -35,11 +35,11 @@ namespace Essential.Core.Naming
             // ElementInfo must be set on the parent before its children are built, since
             // GetCurrentNameSpace walks ElementInfo.ParentElement upward.
             var name = GetNameForElement(element);
-            var ms = GetCurrentNameSpace(parent);
+            var nameSpace = GetCurrentNameSpace(parent);
             var children = GetDirectChildrenFor(element);
 
             // Set model element info
-            element.ElementInfo = new ModelElementInfo(model, element, parent, ms, name, children);
+            element.ElementInfo = new ModelElementInfo(model, element, parent, nameSpace, name, children);
             if (children != null)
             {
                 foreach (IModelElement child in children)
