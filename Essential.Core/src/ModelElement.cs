@@ -96,10 +96,10 @@ namespace Essential.Core
 				// only safe if Visit itself stops on them.
 				Visit(n =>
 				      	{
-				      		Guid uid2 = n.UniqueId;
-				      		if (!nonDuplicates.ContainsKey(uid2))
+				      		Guid nodeUid = n.UniqueId;
+				      		if (!nonDuplicates.ContainsKey(nodeUid))
 				      		{
-				      			nonDuplicates[uid2] = n;
+				      			nonDuplicates[nodeUid] = n;
 				      			result.Add(n);
 				      		}
 				      	});
