@@ -39,10 +39,10 @@ namespace Essential.Core
         /// <summary>
         /// The caller owns the writer and must close it; nothing is disposed here.
         /// </summary>
-        public static void SaveChunck<T>(XmlWriter xr, T model) where T: class
+        public static void SaveChunck<T>(XmlWriter xmlWriter, T model) where T: class
         {
             var serializer = new XmlSerializer(typeof(T));
-            serializer.Serialize(xr, model);
+            serializer.Serialize(xmlWriter, model);
         }
 
         /// <summary>
