@@ -133,7 +133,7 @@ public class TrxAstBuilder : BaseAstBuilder {
         // The default value is optional. When it is absent, DefaultValue is left unset.
         PegNode defaultValue = LocateChildNodeOfType(node, (int)ETrxPegParser.stLaDefault);
         if( defaultValue != null) {
-            root.DefaultValue = (Trx.Expression)BuildStringLiteral(defaultValue.child_);
+            root.DefaultValue = BuildStringLiteral(defaultValue.child_);
         }
         
         return root;
@@ -144,8 +144,8 @@ public class TrxAstBuilder : BaseAstBuilder {
         this.BuildSpan(root, node);
 
         // Key and value are the first two children and are both taken as raw string literals.
-        root.Key = (Trx.Expression)BuildStringLiteral(node.child_);
-        root.Value = (Trx.Expression)BuildStringLiteral(node.child_.next_);
+        root.Key = BuildStringLiteral(node.child_);
+        root.Value = BuildStringLiteral(node.child_.next_);
 
         return root;
     }
@@ -174,7 +174,7 @@ public class TrxAstBuilder : BaseAstBuilder {
         Trx.FormalParam root = new Trx.FormalParam();
         this.BuildSpan( root, node );
         // The type comes first and the name second.
-        root.Type = (Trx.TypeExpression)BuildTypeRef(node.child_);
+        root.Type = BuildTypeRef(node.child_);
         root.Name = BuildString( node.child_.next_);
         return root;
     }
@@ -188,7 +188,7 @@ public class TrxAstBuilder : BaseAstBuilder {
     IModelElement BuildDeclarationStatement(PegNode node) {
         Trx.DeclarationStatement root = new Trx.DeclarationStatement();
         this.BuildSpan( root, node );
-        root.Type = (Trx.TypeExpression)BuildTypeRef(node.child_);
+        root.Type = BuildTypeRef(node.child_);
         root.Name = BuildString(node.child_.next_);
 
         // The initializer is optional.
@@ -278,7 +278,7 @@ public class TrxAstBuilder : BaseAstBuilder {
         Trx.ForeachStatement root = new Trx.ForeachStatement();
         this.BuildSpan( root, node );
 
-        root.Type = (Trx.TypeExpression)BuildTypeRef(node.child_);
+        root.Type = BuildTypeRef(node.child_);
         root.Iterator = BuildString( node.child_.next_);
         // Children are fixed by position: type, iterator name, collection, then the body
         // statements from the fourth child onward.
@@ -622,7 +622,7 @@ public class TrxAstBuilder : BaseAstBuilder {
     Trx.M2MDeclarationStatement BuildM2MDeclarationStatement(PegNode node) {
         Trx.M2MDeclarationStatement root = new Trx.M2MDeclarationStatement();
         this.BuildSpan( root, node );
-        root.Type = (Trx.TypeExpression)this.BuildTypeRef( node.child_ );
+        root.Type = this.BuildTypeRef( node.child_ );
 
         //We know the structure of the node
         PegNode varList = LocateChildNodeOfType( node, (int)ETrxPegParser.m2mVarList );
