@@ -67,8 +67,7 @@ namespace Essential.Parser
                     if (root != null)
                     {
                         var builder = new StringTemplateAstBuilder(fileName, inputText);
-                        var ast = builder.BuildTree(root);
-                        return ast;
+                        return builder.BuildTree(root);
                     }
                 }
                 else

@@ -66,8 +66,7 @@ namespace Essential.Parser
                     if (root != null)
                     {
                         var builder = new TrxAstBuilder(fileName, inputText);
-                        var ast = builder.BuildTree(root);
-                        return ast;
+                        return builder.BuildTree(root);
                     }
                 }
                 else

@@ -406,8 +406,7 @@ namespace Essential.Parser.AstBuilder
         private ISTExpression BuildStExpression(PegNode node)
         {
             var child = node.child_;
-            var stExpr = BuildTree(child);
-            return stExpr as ISTExpression;
+            return BuildTree(child) as ISTExpression;
         }
 
         private ISTExpression BuildNotExpression(PegNode node)

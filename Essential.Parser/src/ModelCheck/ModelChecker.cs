@@ -37,9 +37,7 @@ namespace Essential.Parser.ModelCheck
                                                                     typeof(ParsingModeRules),
                                                                     typeof(RefTypeRules),
 																	typeof(CardinalityRules));
-            bool result = validationEngine.Validate();
-
-            return result;
+            return validationEngine.Validate();
         }
 
         [CLSCompliant(false)]
@@ -59,9 +57,7 @@ namespace Essential.Parser.ModelCheck
                 typeof (ExpressionRules),
                 typeof (ValueTransferStatementRules)
             );
-            bool result = validationEngine.Validate ();
-
-            return result;
+            return validationEngine.Validate ();
         }
     }
 }
