@@ -53,9 +53,7 @@ namespace Essential.Parser.AstBuilder
 				case EEssentialPegParser.DateLiteral: return BuildDateLiteral(node);
 				case EEssentialPegParser.TimeLiteral: return BuildTimeLiteral(node);
 				case EEssentialPegParser.DateTimeLiteral: return BuildDateTimeLiteral(node);
-				// Char literals are routed to the method named BuildDateCharLiteral, which
-				// produces a CharLiteral.
-				case EEssentialPegParser.CharLiteral: return BuildDateCharLiteral(node);
+				case EEssentialPegParser.CharLiteral: return BuildCharLiteral(node);
 				case EEssentialPegParser.TimeData: return BuildTimeData(node);
 				default:
 					throw new System.ComponentModel.InvalidEnumArgumentException(
@@ -199,8 +197,8 @@ namespace Essential.Parser.AstBuilder
 
 			// This check only guards the collection call; a type without property definitions
 			// keeps an empty collection.
-			PegNode opens = LocateChildNodeOfType(node, (int)EEssentialPegParser.PropertyDef);
-			if (opens != null)
+			PegNode propertyDef = LocateChildNodeOfType(node, (int)EEssentialPegParser.PropertyDef);
+			if (propertyDef != null)
 			{
 				BuildChildrenCollection(typeDef.TypeDefinitions, node, (int) EEssentialPegParser.PropertyDef);
 			}
@@ -259,11 +257,11 @@ namespace Essential.Parser.AstBuilder
 
 		private IPropertyValue BuildPropertyValue(PegNode node)
 		{
-			var propDef = new PropertyValue();
-			BuildSpan(propDef, node);
+			var propValue = new PropertyValue();
+			BuildSpan(propValue, node);
 
 			// ident
-			propDef.Name = BuildString(node.child_);
+			propValue.Name = BuildString(node.child_);
 
 			// Instances
 
@@ -272,25 +270,25 @@ namespace Essential.Parser.AstBuilder
 			// collection, as do single references and reference lists into Refs.
 			if (instancesNode != null)
 			{
-				BuildChildrenCollection(propDef.Instances, node, (int)EEssentialPegParser.Instance);
+				BuildChildrenCollection(propValue.Instances, node, (int)EEssentialPegParser.Instance);
 			}
 
 			PegNode valueRef = LocateChildNodeOfType(node, (int)EEssentialPegParser.ValueRef);
 			if (valueRef != null)
 			{
-				BuildChildrenCollection(propDef.Refs, node, (int)EEssentialPegParser.ValueRef);
+				BuildChildrenCollection(propValue.Refs, node, (int)EEssentialPegParser.ValueRef);
 			}
 
 			PegNode refs = LocateChildNodeOfType(node, (int)EEssentialPegParser.ValueRefList);
 			if (refs != null)
 			{
-				BuildChildrenCollection(propDef.Refs, refs, (int)EEssentialPegParser.ValueRef);
+				BuildChildrenCollection(propValue.Refs, refs, (int)EEssentialPegParser.ValueRef);
 			}
 
 			PegNode subinstance = LocateChildNodeOfType(node, (int)EEssentialPegParser.SubInstacesList);
 			if (subinstance != null)
 			{
-				BuildChildrenCollection(propDef.Instances, subinstance, (int)EEssentialPegParser.Instance);
+				BuildChildrenCollection(propValue.Instances, subinstance, (int)EEssentialPegParser.Instance);
 			}
 
 			// An expression is built only when no instance or reference form matched and something
@@ -302,21 +300,21 @@ namespace Essential.Parser.AstBuilder
 				&& subinstance == null 
 				&& node.child_.next_ != null)
 			{
-				propDef.Expression = (IExpression) BuildTree(node.child_.next_);
+				propValue.Expression = (IExpression) BuildTree(node.child_.next_);
 			}
 
 			
-			return propDef;
+			return propValue;
 		}
 
 		private ValueRef BuildValueRef(PegNode node)
 		{
-			var valuRef = new ValueRef();
-			BuildSpan(valuRef, node);
+			var valueRef = new ValueRef();
+			BuildSpan(valueRef, node);
 
-			valuRef.Ref = BuildString(node.child_);
+			valueRef.Ref = BuildString(node.child_);
 
-			return valuRef;
+			return valueRef;
 		}
 
 		/// <summary>
@@ -419,20 +417,20 @@ namespace Essential.Parser.AstBuilder
 
 		private IOppositeProperty BuildOpposite(PegNode node)
 		{
-			var propDef = new OppositeProperty();
-			BuildSpan(propDef, node);
+			var opposite = new OppositeProperty();
+			BuildSpan(opposite, node);
 
 			//identifier
 
 			PegNode ident = BaseAstBuilder.LocateChildNodeOfType(node, (int) EEssentialPegParser.Name);
-			propDef.Name = BuildString(ident);
+			opposite.Name = BuildString(ident);
 
 			//cardinality
 
 			PegNode card = BaseAstBuilder.LocateChildNodeOfType(node, (int) EEssentialPegParser.Cardinality);
-			propDef.Cardinality = BuildCardinality(card);
+			opposite.Cardinality = BuildCardinality(card);
 
-			return propDef;
+			return opposite;
 		}
 		
 		/// <summary>
@@ -461,7 +459,7 @@ namespace Essential.Parser.AstBuilder
 				return BuildTypeRef(node.child_);
 
 			if (node.id_ == (int) EEssentialPegParser.PrimitiveType)
-				return BuildPrimitivewType(node);
+				return BuildPrimitiveType(node);
 
 			if (node.id_ == (int) EEssentialPegParser.ListType)
 				return BuildListType(node);
@@ -504,7 +502,7 @@ namespace Essential.Parser.AstBuilder
 			return dicType;
 		}
 
-		private PrimitiveType BuildPrimitivewType(PegNode node)
+		private PrimitiveType BuildPrimitiveType(PegNode node)
 		{
 			var primitive = new PrimitiveType();
 			BuildSpan(primitive,node);
@@ -526,11 +524,11 @@ namespace Essential.Parser.AstBuilder
 
 		private BoolLiteral BuildBoolLiteral(PegNode node)
 		{
-			var b = new BoolLiteral();
-			BuildSpan(b, node);
+			var boolLit = new BoolLiteral();
+			BuildSpan(boolLit, node);
 
-			b.Value = BuildString(node);
-			return b;
+			boolLit.Value = BuildString(node);
+			return boolLit;
 		}
 		private NumericLiteral BuildInteger(PegNode node)
 		{
@@ -587,7 +585,7 @@ namespace Essential.Parser.AstBuilder
 			return timeLit;
 		}
 
-		private CharLiteral BuildDateCharLiteral(PegNode node)
+		private CharLiteral BuildCharLiteral(PegNode node)
 		{
 			var charLit = new CharLiteral();
 			BuildSpan(charLit, node);
