@@ -433,14 +433,14 @@ namespace Essential.Parser.AstBuilder
 
         private ISTExpression BuildSTFunctionCall(PegNode node)
         {
-            var lookup = new BinaryOperator();
-            BuildSpan(lookup, node);
-            lookup.Left = BuildStExpression(node.child_);
+            var call = new BinaryOperator();
+            BuildSpan(call, node);
+            call.Left = BuildStExpression(node.child_);
             // "FunCall" is a marker operator: Left is the function and Right is its argument
             // expression.
-            lookup.Operator = "FunCall";
-            lookup.Right = BuildStExpression(node.child_.next_);
-            return lookup;
+            call.Operator = "FunCall";
+            call.Right = BuildStExpression(node.child_.next_);
+            return call;
         }
 
         /// <summary>

@@ -582,9 +582,9 @@ public class TrxAstBuilder : BaseAstBuilder {
         this.BuildSpan( root, node );
 
         // The label is optional, so Name stays unset for unlabeled rules.
-        PegNode cosetLabelNode = LocateChildNodeOfType( node, (int)ETrxPegParser.m2mCosetLabel );
-        if(cosetLabelNode != null) {
-            root.Name = this.BuildM2MLabel( cosetLabelNode );
+        PegNode labelNode = LocateChildNodeOfType( node, (int)ETrxPegParser.m2mCosetLabel );
+        if(labelNode != null) {
+            root.Name = this.BuildM2MLabel( labelNode );
         }
         // The target is the first direct FormalParam child. Input parameters come from the
         // FormalParams group, which is a separate kind.
@@ -609,8 +609,8 @@ public class TrxAstBuilder : BaseAstBuilder {
         return BuildExpression(node.child_);
     }
 
-    string BuildM2MLabel(PegNode lab) {
-        return BuildString(lab.child_);
+    string BuildM2MLabel(PegNode labelNode) {
+        return BuildString(labelNode.child_);
     }
 
     Trx.M2MStatement BuildM2MStatement( PegNode node ) {
@@ -836,8 +836,8 @@ public class TrxAstBuilder : BaseAstBuilder {
     Trx.Expression BuildDeriveExpression(PegNode node) {
         // The forAll modifier sits between the type and the expression. This is why the expression
         // is read two siblings after the type here, but only one in the plain derive branch.
-        PegNode addressingNode = LocateChildNodeOfType(node, (int)ETrxPegParser.forAllModifier);
-        if(addressingNode != null) {
+        PegNode forAllNode = LocateChildNodeOfType(node, (int)ETrxPegParser.forAllModifier);
+        if(forAllNode != null) {
             //for all
             Trx.ForAllDeriveExpression root = new Trx.ForAllDeriveExpression();
             this.BuildSpan( root, node );
