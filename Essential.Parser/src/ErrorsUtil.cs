@@ -45,12 +45,12 @@ namespace Essential.Parser
 
                     // Both FATAL and ERROR map to Error; any other type word leaves Level at its
                     // default.
-                    var ss = match.Groups["type"].Value;
-                    if (ss == "FATAL")
+                    var errorType = match.Groups["type"].Value;
+                    if (errorType == "FATAL")
                         error.Level = ErrorLevel.Error;
-                    else if (ss == "WARNING")
+                    else if (errorType == "WARNING")
                         error.Level = ErrorLevel.Warning;
-                    else if (ss == "ERROR")
+                    else if (errorType == "ERROR")
                         error.Level = ErrorLevel.Error;
                 }
                 else
