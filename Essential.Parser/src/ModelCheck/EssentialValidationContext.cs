@@ -71,15 +71,15 @@ namespace Essential.Parser.ModelCheck
             }
 
             if (ModelParts != null) {
-                foreach (IModel model1 in ModelParts.Values) {
-                    if (model1 != null) {
+                foreach (IModel modelPart in ModelParts.Values) {
+                    if (modelPart != null) {
                         // Each related part is cleared before being re-inserted, so its
                         // definitions are never counted twice.
-                        RemoveDefinitionsFromFile(model1.FileName);
+                        RemoveDefinitionsFromFile(modelPart.FileName);
 
-                        foreach (NameSpace ns in model1.GetAll().Where (item => item is NameSpace)) {
+                        foreach (NameSpace ns in modelPart.GetAll().Where (item => item is NameSpace)) {
                             foreach (IDefinition tipo in ns.GetAll().Where (item => item is TypeDef || item is EnumDef)) {
-                                InsertTypeInLocator (model1.FileName, ns, tipo);
+                                InsertTypeInLocator (modelPart.FileName, ns, tipo);
                                 // External types are keyed by bare name as well; a later part
                                 // overwrites an earlier one with the same name.
                                 ExternalTypes[tipo.Name] = tipo;
@@ -530,9 +530,9 @@ namespace Essential.Parser.ModelCheck
             return null;
         }
 
-        public IList<Instance> LocateInstanceInScope(string loalIdentifier, IModelElement fromElement)
+        public IList<Instance> LocateInstanceInScope(string localIdentifier, IModelElement fromElement)
         {
-            return ResourceLocator.LocateModelElementByName<Instance>(loalIdentifier, fromElement.ElementInfo.SearchSpace);
+            return ResourceLocator.LocateModelElementByName<Instance>(localIdentifier, fromElement.ElementInfo.SearchSpace);
         }
 
         public IList<TypeDef> LocateTypeDefInScope(string typeName , IModelElement fromElement)

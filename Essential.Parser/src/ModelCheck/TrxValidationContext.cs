@@ -248,10 +248,10 @@ namespace Essential.Parser.ModelCheck
                     return exp.Type;
                 }
                 //Search if the expression can be an enum item
-                var val = IsEnumItem(dotExp);
-                if (val != null)
+                var enumName = IsEnumItem(dotExp);
+                if (enumName != null)
                 {
-                    exp.Type = val;
+                    exp.Type = enumName;
                     return exp.Type;
                 }
                 //Not found, so search the parts:
@@ -270,10 +270,10 @@ namespace Essential.Parser.ModelCheck
                 // The whole right path is resolved against the left type; the result is stored on
                 // the right-hand part, and the recursive call then returns that cached value. For
                 // a.b.c the result lands on b.c, whose type is that of c.
-                var rts = GetTypeOfPropertyInType(leftType, dotExp.Right, exp);
-                if (!string.IsNullOrEmpty(rts) && rTermExp != null)
+                var rightType = GetTypeOfPropertyInType(leftType, dotExp.Right, exp);
+                if (!string.IsNullOrEmpty(rightType) && rTermExp != null)
                 {
-                    rTermExp.Type = rts;
+                    rTermExp.Type = rightType;
                     return ResolveTypeOfExpression(rTermExp);
                 }
                 // A failed lookup is not cached, so the same expression is searched again on every
@@ -350,8 +350,8 @@ namespace Essential.Parser.ModelCheck
             if (dotExp != null)
             {
                 var left = dotExp.Left as TerminalExpression;
-                var r = GetTypeOfPropertyInType(leftType, left, fromItem);
-                return GetTypeOfPropertyInType(r, dotExp.Right, fromItem);
+                var leftPropertyType = GetTypeOfPropertyInType(leftType, left, fromItem);
+                return GetTypeOfPropertyInType(leftPropertyType, dotExp.Right, fromItem);
             }
             return null;
         }
@@ -369,19 +369,19 @@ namespace Essential.Parser.ModelCheck
             var defList = ResourceLocator.LocateModelElementByName<TypeDef>(leftType, SearchNamespacesFor(fromItem));
             if (defList != null && defList.Count == 1)
             {
-                var t = ResourceLocator.CompositeTypeProvider.GetType(defList.First().ElementInfo.FullQualifiedName, true);
-                if (t == null)
+                var compositeType = ResourceLocator.CompositeTypeProvider.GetType(defList.First().ElementInfo.FullQualifiedName, true);
+                if (compositeType == null)
                 {
                     return null;
                 }
-                foreach (var p in t.TypeDefinitions)
+                foreach (var p in compositeType.TypeDefinitions)
                 {
                     if (p.Name.Equals(candidateMember))
                     {
                         return p.Type.FullTypeName;
                     }
                 }
-                foreach(var op in ResourceLocator.CompositeTypeProvider.GetOppositeProperties(t.Name))
+                foreach(var op in ResourceLocator.CompositeTypeProvider.GetOppositeProperties(compositeType.Name))
                 {
                     if (op.Property.Opposite.Name.Equals(candidateMember))
                     {
@@ -678,10 +678,10 @@ namespace Essential.Parser.ModelCheck
         {
             while (fromPoint != null)
             {
-                var trans = fromPoint as M2MRule;
-                if (trans != null)
+                var rule = fromPoint as M2MRule;
+                if (rule != null)
                 {
-                    return trans;
+                    return rule;
                 }
                 fromPoint = fromPoint.ElementInfo.ParentElement;
             }
@@ -726,12 +726,12 @@ namespace Essential.Parser.ModelCheck
             {
                 return false;
             }
-            var trxFile = m2mTrans.ElementInfo.ParentElement as Namespace;
-            if (trxFile == null || trxFile.Transformations == null)
+            var parentNamespace = m2mTrans.ElementInfo.ParentElement as Namespace;
+            if (parentNamespace == null || parentNamespace.Transformations == null)
             {
                 return false;
             }
-            foreach (var trx in trxFile.Transformations)
+            foreach (var trx in parentNamespace.Transformations)
             {
                 if (trx is Map && ((Map)trx).Name == mapName)
                 {

@@ -222,9 +222,9 @@ namespace Essential.Parser.ModelCheck.EssentialRules
        {
            foreach (IProperty definition in compositeType.TypeDefinitions)
            {
-               PropertyDef definition1 = (PropertyDef)definition;
-               if (definition1.Name.Equals(item.Name))
-                   return definition1;
+               PropertyDef propertyDef = (PropertyDef)definition;
+               if (propertyDef.Name.Equals(item.Name))
+                   return propertyDef;
            }
            return null;
        }
