@@ -9,7 +9,7 @@ using Peg.Base;
 namespace Essential.Parser
 {
     /// <summary>
-    /// Parses test-result text into a model tree through TrxPegParser and TrxAstBuilder.
+    /// Parses transformation scripts into a model tree through TrxPegParser and TrxAstBuilder.
     /// </summary>
     public class TrxParser2 : IParser2
     {

@@ -289,8 +289,8 @@ namespace Essential.Parser.AstBuilder
         }
 
         /// <summary>
-        /// Only STParameter children are collected, in source order. Scanning stops at the first
-        /// STCustomParameterList, so any parameters after it are not added. Other node kinds are
+        /// Only ParamValue children are collected, in source order. Scanning stops at the first
+        /// TripleDot ("..."), so any parameters after it are not added. Other node kinds are
         /// skipped.
         /// </summary>
         private void BuildCustomListParamValue(ICollection<ParamValue> col, PegNode paramValues)
