@@ -274,7 +274,7 @@ namespace Essential.Runtime.Model2Hashtable
             string key = string.Format("{0}.{1}", metaType.FullTypeName, propValue.Name);
             if (!UnivaluatedPropertyCache.ContainsKey(key))
             {
-                var typeDef = (ITypeDef)ResourceLocator.GetCompositeType(metaType.FullTypeName, true, instance.ElementInfo.SearchSpace);
+                var typeDef = ResourceLocator.GetCompositeType(metaType.FullTypeName, true, instance.ElementInfo.SearchSpace);
                 var property = typeDef.GetTypeDefition(propValue.Name);
                 // Non-collection types always count as single-valued. Collections count as
                 // single-valued only when their maximum cardinality is 1.

@@ -81,7 +81,7 @@ namespace Essential.Runtime.Model2Xml
             // Builds the same template as DumpModelToXml but returns the text instead of writing a
             // file. Keep both in step if the template name or its attributes change.
             TemplateHelper hlp = new TemplateHelper(null, GetType().Assembly, "Essential.Runtime.Model2Xml");
-            StringTemplate tmpl = (StringTemplate)hlp.GetInstaceOf("Model2Xml", "genXmlFile");
+            StringTemplate tmpl = hlp.GetInstaceOf("Model2Xml", "genXmlFile");
             tmpl.SetAttribute("model", model);
             // With the invariant culture the separators stay fixed, and zzzzzz gives a signed hour
             // and minute offset such as +02:00.
@@ -147,7 +147,7 @@ namespace Essential.Runtime.Model2Xml
             var xmlFile = Path.Combine(outputDir, Path.GetFileName(inputFile) + ".xml");
 
             var hlp = new TemplateHelper(null, GetType().Assembly, "Essential.Runtime.Model2Xml");
-            StringTemplate tmpl = (StringTemplate)hlp.GetInstaceOf("Model2Xml", "genXmlFile");
+            StringTemplate tmpl = hlp.GetInstaceOf("Model2Xml", "genXmlFile");
             tmpl.SetAttribute("model", model);
             tmpl.SetAttribute("timestamp", DateTime.Now.ToString("yyyy.MM.dd HH:mm:ss zzzzzz", CultureInfo.InvariantCulture));
             TemplateHelper.ToFile(tmpl, xmlFile);

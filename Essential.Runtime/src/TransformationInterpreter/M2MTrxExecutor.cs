@@ -1055,7 +1055,7 @@ namespace Essential.Runtime.TransformationInterpreter
 		}
 
 		private IOppositePropertyInfo LocateAsOppositeProperty(EL.Instance ins, string property)
-		{	EL.TypeDef td1 = (EL.TypeDef)ResourceLocator
+		{	EL.TypeDef td1 = ResourceLocator
 				.LocateModelElementByName<EL.TypeDef>(ins.Type.FullTypeName, ins.ElementInfo.SearchSpace).FirstOrDefault();
 			return ResourceLocator.CompositeTypeProvider.GetOppositeProperties(td1.ElementInfo.FullQualifiedName).FirstOrDefault(oppo => oppo.Property.Opposite.Name ==  property);
 		}

@@ -220,8 +220,8 @@ namespace Essential.Runtime.TransformationInterpreter
 
             // instances clone Object
             var cloneObject = new FileCloner(realInDir, realOutDir, 
-                                             (IDictionary<string, string>)null, (IDictionary<string, string>)null, // no properties for tokens or names.
-                                             (IDictionary<string, Encoding>)null, // no encodings for files
+                                             null, null, // no properties for tokens or names.
+                                             null, // no encodings for files
                                              excludePatterns);
             // Null token, name and encoding maps mean the files are copied without any
             // substitution.
@@ -306,9 +306,9 @@ namespace Essential.Runtime.TransformationInterpreter
 
             // instances Expand Object
             var expandObject = new FileCloner(realInDir, realOutDir,
-                                              (IDictionary<string, string>)properties,
-                                              (IDictionary<string, string>)null, // no name mapping here
-                                              (IDictionary<string, Encoding>)null, // no encodings for files
+                                              properties,
+                                              null, // no name mapping here
+                                              null, // no encodings for files
                                               excludePatterns);
             expandObject.Execute();
 
