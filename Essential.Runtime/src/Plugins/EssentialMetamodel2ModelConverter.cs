@@ -84,12 +84,12 @@ namespace Essential.Runtime.Plugins
             // as are the CL refs that namespace instances hold.
             foreach (ITypeDef type in this.types.Values)
             {
-                var instR1 = AddTypeAsInstance(root, type, ++classCount);
+                AddTypeAsInstance(root, type, ++classCount);
 
                 int propertyCount = 0;
                 foreach (IProperty prop in type.TypeDefinitions)
                 {
-                    var instR2 = AddPropertyAsInstance(root, prop, classCount, ++propertyCount);
+                    AddPropertyAsInstance(root, prop, classCount, ++propertyCount);
                 }
             }
 
@@ -97,7 +97,7 @@ namespace Essential.Runtime.Plugins
             int enumCount = 0;
             foreach (IEnumDef enumDef in this.enums.Values)
             {
-                var instR3 = AddEnumAsInstance(root, enumDef, ++enumCount);
+                AddEnumAsInstance(root, enumDef, ++enumCount);
 
                 int iemCount = 0;
                 foreach (IEnumItem item in enumDef.Items)

@@ -319,12 +319,11 @@ namespace Essential.Runtime.Plugins
 
         private EnumItem BuildEnumItem(IEnumDef item)
         {
-            EnumItem result = new EnumItem
+            return new EnumItem
             {
                 Key = item.Name,
                 Ordinal = 0
             };
-            return result;
         }
 
         private Property BuildProperty(IProperty pv)

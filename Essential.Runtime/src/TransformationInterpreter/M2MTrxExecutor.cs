@@ -327,7 +327,7 @@ namespace Essential.Runtime.TransformationInterpreter
 			{	//Si hay valor en el retorno, lo procesa				
 				if (SymbolTable.ReturnedValue != null)
 				{	foreach (object retVal in SymbolTable.ReturnedValue)
-					{	EL.Instance returnValue = null; ;
+					{	EL.Instance returnValue = null;
 						string returnValueStr = retVal as string;
 						// A returned string naming a symbol is replaced by that symbol's instance;
 						// strings that name nothing and non-instance values are dropped.

@@ -290,9 +290,8 @@ namespace Essential.Runtime.TransformationInterpreter
                 // and the token falls back to an empty string.
                 try
                 {
-                    object expre = prop.Expression;
                     // The token value is the expression's text, not its evaluated value.
-                    texExpr = expre.ToString();
+                    texExpr = prop.Expression.ToString();
                 }
                 catch
                 {
@@ -822,8 +821,7 @@ namespace Essential.Runtime.TransformationInterpreter
                 // if the root instance has an instance already in root (we can get from it)
                 if (rootInstance.ElementInfo != null && rootInstance.ElementInfo.ModelRoot != null)
                 {
-                    var essFile = rootInstance.ElementInfo.ModelRoot as EssentialFile;
-                    return essFile;
+                    return rootInstance.ElementInfo.ModelRoot as EssentialFile;
                 }
                 // rootInstance is statically an Instance, so this call picks the Instance overload
                 // below and does not recurse into this one.
@@ -1597,8 +1595,7 @@ namespace Essential.Runtime.TransformationInterpreter
             }
 
             M2MTrxExecutor ex = new M2MTrxExecutor(trx, _settings, _resourceLocator, _log, actualParams);
-            var trxResult = ex.Execute();
-            return trxResult;
+            return ex.Execute();
         }
         #endregion EvaluateExpression
     }
