@@ -1,6 +1,7 @@
 using System;
 using System.IO;
 using ICSharpCode.SharpZipLib.Zip;
+using ICSharpCode.SharpZipLib.Zip.Compression;
 using Essential.Model.Project;
 using System.Collections;
 using System.Collections.Generic;
@@ -80,7 +81,7 @@ namespace Essential.Runtime.Packages
                     zipStream.Password = password;
                 }
                 // 9 is the highest deflate compression level.
-                zipStream.SetLevel(09);
+                zipStream.SetLevel(Deflater.BEST_COMPRESSION);
 
                 ZipEntry entry;
                 byte[] buffer;
