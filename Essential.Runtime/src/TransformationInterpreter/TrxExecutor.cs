@@ -344,21 +344,21 @@ namespace Essential.Runtime.TransformationInterpreter
 
             // check types
             int count = 0;
-            foreach (var formaParam in _trx.FormalParams)
+            foreach (var formalParam in _trx.FormalParams)
             {
                 var actualParam = GetActualParameter(count++);
                 // A null actual parameter skips the type check and is still bound as a symbol with
                 // a null value.
                 if (actualParam != null
-                    && !ValueIsAsignable(formaParam.Type.FullText, actualParam, formaParam))
+                    && !ValueIsAsignable(formalParam.Type.FullText, actualParam, formalParam))
                 {
                     _log.WriteLine(EOutputMessageSource.MsTransform, "Error: In transformation {0}(). Param {1} has type {2} and value provided has type {3}."
-                                                            , _trx.Name, formaParam.Name, formaParam.Type.FullText, actualParam.GetType().Name);
+                                                            , _trx.Name, formalParam.Name, formalParam.Type.FullText, actualParam.GetType().Name);
                     return false;
                 }
 
                 // allocate formal parameter as indicated by trx definition
-                _symbolTable.AddSymbol(new Symbol(ESymbolType.TransformationParameter, formaParam.Name, formaParam.Type.FullText, actualParam));
+                _symbolTable.AddSymbol(new Symbol(ESymbolType.TransformationParameter, formalParam.Name, formalParam.Type.FullText, actualParam));
             }
 
             return true;
@@ -645,7 +645,7 @@ namespace Essential.Runtime.TransformationInterpreter
 
 
             // get actual file template
-            var file = TemplateHelper.GetTemplateHelper(_resourceLocator.GetTemplateFiles());
+            var templateHelper = TemplateHelper.GetTemplateHelper(_resourceLocator.GetTemplateFiles());
             // At least one dot is required, or parts[1] throws IndexOutOfRange. Extra segments are
             // ignored: "A.B.C" selects main A and sub B.
             var parts = templateCallRef.Ref.FullText.Split('.');
@@ -653,7 +653,7 @@ namespace Essential.Runtime.TransformationInterpreter
             var mainTemplateName = parts[0];
             var subTemplateName = parts[1];
 
-            var tpl = file.GetInstaceOf(mainTemplateName, subTemplateName);
+            var tpl = templateHelper.GetInstaceOf(mainTemplateName, subTemplateName);
             if (tpl == null)
                 throw new TrxRuntimeException("Template file {0} not found.", templateCallRef.Ref.FullText);
 
@@ -758,17 +758,17 @@ namespace Essential.Runtime.TransformationInterpreter
             _settings.DeepLevel++;
 
             // extract Model
-            var modelAsRoot = EvaluateExpression(sms.File) as string;
+            var fileName = EvaluateExpression(sms.File) as string;
             // Path.GetExtension returns null for a null name, so this is safe before the emptiness
             // check below.
-            var fileExt = Path.GetExtension(modelAsRoot);
+            var fileExt = Path.GetExtension(fileName);
             if (_settings.Trace)
-                _log.WriteLine(EOutputMessageSource.MsTransform, "{0}Serialize {1} to file: {2}", IdentLevel(), sms.Variable, modelAsRoot);
+                _log.WriteLine(EOutputMessageSource.MsTransform, "{0}Serialize {1} to file: {2}", IdentLevel(), sms.Variable, fileName);
 
-            if (string.IsNullOrEmpty(modelAsRoot))
+            if (string.IsNullOrEmpty(fileName))
                 throw new TrxRuntimeException("Target filename mising for serialization at {0}.", sms.SourceLocation);
 
-            var targetPath = new FileInfo(Path.Combine(_settings.BaseOutputDir, modelAsRoot)).FullName;
+            var targetPath = new FileInfo(Path.Combine(_settings.BaseOutputDir, fileName)).FullName;
 
             // we build an EsentialFile from the root Instance
             var file = BuildEssentialModel(_symbolTable[sms.Variable].Value);
@@ -1124,12 +1124,12 @@ namespace Essential.Runtime.TransformationInterpreter
 
         private static bool ConvertObjectToBool(object value)
         {
-            bool leftValBool;
+            bool boolValue;
             if (value is bool)
-                leftValBool = (bool)value;
+                boolValue = (bool)value;
             else
-                leftValBool = (value != null);
-            return leftValBool;
+                boolValue = (value != null);
+            return boolValue;
         }
 
         /// <summary>
@@ -1219,12 +1219,12 @@ namespace Essential.Runtime.TransformationInterpreter
             throw new TrxRuntimeException("Unsupported type {0} for operator: '{1}' at {2}", exp.Left.Type, oper, exp.Span.ToString());
         }
 
-        private static bool? ResolveComparerOperatorBool(string oper, bool i1, bool i2)
+        private static bool? ResolveComparerOperatorBool(string oper, bool left, bool right)
         {
             if (oper == "==")
-                return (i1 == i2);
+                return (left == right);
             else if (oper == "!=")
-                return !(i1 == i2);
+                return !(left == right);
             else if (oper == "<")
                 return null;
             else if (oper == ">")
@@ -1389,19 +1389,19 @@ namespace Essential.Runtime.TransformationInterpreter
         /// <summary>
         /// For "a.b" this returns "a", the first segment only.
         /// </summary>
-        private static string GetCandidateProperty(Expression exp3)
+        private static string GetCandidateProperty(Expression exp)
         {
-            var term = exp3 as TerminalExpression;
+            var term = exp as TerminalExpression;
             if (term != null)
                 return term.Value;
 
-            var dotted = exp3 as DotIdExpression;
+            var dotted = exp as DotIdExpression;
             if (dotted != null)
             {
-                var left2 = dotted.Left as TerminalExpression;
-                if (left2 != null)
+                var left = dotted.Left as TerminalExpression;
+                if (left != null)
                 {
-                    return left2.Value;
+                    return left.Value;
                 }
                 return null;
             }
@@ -1590,12 +1590,12 @@ namespace Essential.Runtime.TransformationInterpreter
             IList<object> actualParams = new List<object>();
             foreach (var expression in callExp)
             {
-                var evalParam2M2 = EvaluateExpression(expression);
-                actualParams.Add(evalParam2M2);
+                var paramValue = EvaluateExpression(expression);
+                actualParams.Add(paramValue);
             }
 
-            M2MTrxExecutor ex = new M2MTrxExecutor(trx, _settings, _resourceLocator, _log, actualParams);
-            return ex.Execute();
+            M2MTrxExecutor executor = new M2MTrxExecutor(trx, _settings, _resourceLocator, _log, actualParams);
+            return executor.Execute();
         }
         #endregion EvaluateExpression
     }
