@@ -127,15 +127,15 @@ namespace Essential.Runtime.TransformationInterpreter
 				IList<object> ActualParameters = BuildParametersForRule(rule, Parameters);
 				returns = ExecuteRule(rule, ActualParameters);
 			}
-			catch(TrxRuntimeException ex1)			
+			catch(TrxRuntimeException ex)			
 			{	Log.WriteLine(EOutputMessageSource.Interpreter, "Runtime Error: in {0}.\n{1}\n{2}", 
-				rule != null ? rule.Span : Trx.Span, ex1.Message, ex1.StackTrace);
+				rule != null ? rule.Span : Trx.Span, ex.Message, ex.StackTrace);
 				throw;
 			}
-			catch (Exception ex2)
+			catch (Exception ex)
 			{	Log.WriteLine(EOutputMessageSource.Interpreter, "Error: in {0}.\n{1}",
-				rule != null ? rule.Span : Trx.Span, ex2.Message);
-				throw new TrxRuntimeException(ex2.Message, ex2);
+				rule != null ? rule.Span : Trx.Span, ex.Message);
+				throw new TrxRuntimeException(ex.Message, ex);
 			}
 			finally
 			{	SymbolTable.LeavingScope();
@@ -179,22 +179,22 @@ namespace Essential.Runtime.TransformationInterpreter
 		/// </summary>
 		private void AddUsingNamespacesToModel(EL.EssentialFile OutputModel, M2MTransformation trx)
         {   Dictionary<string, string> ns = new Dictionary<string, string>();
-			foreach (IModelElement md1 in LocateModelElement(trx.ReturnType.FullText, trx))
-			{	string mdns1 = md1.ElementInfo.Namespace;
-				if (!ns.ContainsKey(mdns1))
-					ns[mdns1] = mdns1;
+			foreach (IModelElement element in LocateModelElement(trx.ReturnType.FullText, trx))
+			{	string elementNs = element.ElementInfo.Namespace;
+				if (!ns.ContainsKey(elementNs))
+					ns[elementNs] = elementNs;
 			}
 			foreach (M2MRule rule in trx.Rules)
-			{	foreach (IModelElement md2 in LocateModelElement(rule.Target.Type.FullText, trx))
-				{	string mdns2 = md2.ElementInfo.Namespace;
-					if (!ns.ContainsKey(mdns2))
-						ns[mdns2] = mdns2;
+			{	foreach (IModelElement element in LocateModelElement(rule.Target.Type.FullText, trx))
+				{	string elementNs = element.ElementInfo.Namespace;
+					if (!ns.ContainsKey(elementNs))
+						ns[elementNs] = elementNs;
 				}
 			}
 
-			foreach (string unsp in ns.Keys)
+			foreach (string usingNs in ns.Keys)
 			{ EL.UsingRef uRef = new EL.UsingRef();
-			  uRef.Namespace = unsp;
+			  uRef.Namespace = usingNs;
 			  OutputModel.NamespaceReferences.Add(uRef);
 			}
 
@@ -279,7 +279,7 @@ namespace Essential.Runtime.TransformationInterpreter
 		/// statement that had a null value list.
 		/// </summary>
 		private IList<EL.Instance> ExecuteRule(M2MRule rule, IList<object> parameters)
-		{	bool ret = false;
+		{	bool returnedNull = false;
 
 			if (rule == null)
 				throw new ArgumentNullException("rule");
@@ -322,7 +322,7 @@ namespace Essential.Runtime.TransformationInterpreter
 			}
 
 			//Se salio por un return?
-			IList<EL.Instance> ret2 = new List<EL.Instance>();
+			IList<EL.Instance> results = new List<EL.Instance>();
 			if (SymbolTable.ReturnInExecution)
 			{	//Si hay valor en el retorno, lo procesa				
 				if (SymbolTable.ReturnedValue != null)
@@ -340,13 +340,13 @@ namespace Essential.Runtime.TransformationInterpreter
 
 						if (returnValue != null)
 						{	InsertObjectInModel(OutputModel, returnValue);
-							ret2.Add(returnValue);
+							results.Add(returnValue);
 						}
 					}
 				}
 				else
 				{	// se salio de la regla por un return !!! con valor nulo.
-					ret = true;
+					returnedNull = true;
 				}				
 				// The return flags are cleared here so that the caller's rule, when this rule was
 				// invoked through a derive, continues running after the call.
@@ -358,22 +358,22 @@ namespace Essential.Runtime.TransformationInterpreter
 				// Without a return, the implicit target instance is the rule's result and is added
 				// to the output namespace.
 				InsertObjectInModel(OutputModel, targetInstance);
-				ret2.Add(targetInstance);                
+				results.Add(targetInstance);                
 			}
 
 			SymbolTable.LeavingScope();
 			Settings.DeepLevel--;
 
-			if (ret)
+			if (returnedNull)
 				return null;
 
 			// Every result instance gets a name, because references to it are stored by name (see
 			// ValueRef.Ref in the value transfer).
-			foreach (EL.Instance ret3 in ret2)
-			{	if (String.IsNullOrEmpty(ret3.Name))
-					ret3.Name = GenerateInstanceUniqueName();
+			foreach (EL.Instance result in results)
+			{	if (String.IsNullOrEmpty(result.Name))
+					result.Name = GenerateInstanceUniqueName();
 			}
-			return ret2;
+			return results;
 		}
 
 		/// <summary>
@@ -468,23 +468,23 @@ namespace Essential.Runtime.TransformationInterpreter
 			// just values or references.
 			//
 
-		    List<object> mret3 = new List<object>();
+		    List<object> returnValues = new List<object>();
 
 			// Only non-empty strings are collected; instances, numbers, booleans and null results
 			// of the expressions are dropped, so a return of them yields an empty list rather than
 			// a null value.
 			foreach (Essential.Model.Trx.Expression exp in sts.ExpressionList)
-			{	object ret2 = EvaluateExpression(exp);
-		        if (!string.IsNullOrEmpty(ret2 as string))
+			{	object value = EvaluateExpression(exp);
+		        if (!string.IsNullOrEmpty(value as string))
 		        {	EL.Instance returnValue = null;
-		            if (this.SymbolTable.ContainsKey(ret2 as string))
-			        {	returnValue = SymbolTable[ret2 as string].Value as EL.Instance;
+		            if (this.SymbolTable.ContainsKey(value as string))
+			        {	returnValue = SymbolTable[value as string].Value as EL.Instance;
 			        }
 			        if (returnValue != null)
-			        {	mret3.Add(returnValue);
+			        {	returnValues.Add(returnValue);
 			        }
 			        else
-			        {	mret3.Add(ret2);
+			        {	returnValues.Add(value);
 			        }
 			    }
 			}
@@ -492,7 +492,7 @@ namespace Essential.Runtime.TransformationInterpreter
 			// An empty list still counts as a return with a value, so ExecuteRule returns an empty
 			// result instead of null.
 			SymbolTable.ReturnInExecution = true;
-			SymbolTable.ReturnedValue = mret3;
+			SymbolTable.ReturnedValue = returnValues;
 			Settings.DeepLevel--;
 		}
 
@@ -505,20 +505,20 @@ namespace Essential.Runtime.TransformationInterpreter
 		{	//
 			// Solve the Condition
 			// 
-			object res4 = EvaluateExpression(sts.Condition);
-			if (res4 != null && ! (res4 is bool))
+			object conditionValue = EvaluateExpression(sts.Condition);
+			if (conditionValue != null && ! (conditionValue is bool))
 			{	throw new TrxRuntimeException("Condition {0} do not evaluate to boolean. Result={1}", 
-					sts.Condition.FullText, res4.ToString());
+					sts.Condition.FullText, conditionValue.ToString());
 			}
 			// A null condition counts as false; any other non-boolean raises a runtime error.
-			bool res = (res4 == null) ? false : (bool)res4;
+			bool condition = (conditionValue == null) ? false : (bool)conditionValue;
 
 			Settings.DeepLevel++;
 			// The branch gets its own scope, so variables declared inside it are gone after the
 			// if.
 			SymbolTable.EnteringNewScope(EDefinitionScope.IfBlock);
 
-			if (res)
+			if (condition)
 			{	foreach (Statement st in sts.ThenStatements)
 				{	ExecuteStatement(st, targetInstance);
 					if (SymbolTable.ReturnInExecution)
@@ -564,15 +564,15 @@ namespace Essential.Runtime.TransformationInterpreter
 			IType targetType = targetInstance.Type;			
 			// The target type name must resolve to exactly one type definition; zero or several
 			// matches skip the assignment with a log line.
-			IList<string> ctqName = ResourceLocator.GetQualifiedNamesFor<ITypeDef>(targetType.FullTypeName,
+			IList<string> typeNames = ResourceLocator.GetQualifiedNamesFor<ITypeDef>(targetType.FullTypeName,
 				SearchNamespacesFor(Trx));
-			if (ctqName.Count != 1)
+			if (typeNames.Count != 1)
 			{	Log.WriteLine(EOutputMessageSource.Interpreter, "{0}Target type is undefined in {1}", IdentLevel(), sts.Span);
 				return;
 			}
             // ReturnType is set to the declared type of the assigned property before the value is
             // evaluated, because derive expressions select their rule from it.
-            ICompositeType type = this.ResourceLocator.GetCompositeType(ctqName[0], true);
+            ICompositeType type = this.ResourceLocator.GetCompositeType(typeNames[0], true);
             if (type != null)
             {   IProperty prop = type.GetTypeDefition(targetProperty);
                 if (prop != null)
@@ -587,19 +587,19 @@ namespace Essential.Runtime.TransformationInterpreter
             }
 
           
-			object valx = EvaluateExpression(sts.Expression);
+			object value = EvaluateExpression(sts.Expression);
 
 			// A null value leaves the property untouched instead of clearing it.
-			if (valx != null)
+			if (value != null)
 			{	// Es una propiedad identificadora que referencia a otro objeto 
-				EL.Instance ins = valx as EL.Instance;
+				EL.Instance ins = value as EL.Instance;
 				if (ins != null)
 				{	EL.IValueRef val = new EL.ValueRef();
 					val.Ref = ins.Name;
 					targetInstance.AddProperty(targetProperty, val);
 				}
-				else if (valx is List<EL.Instance>)
-				{	List<EL.Instance> instL = valx as List<EL.Instance>;
+				else if (value is List<EL.Instance>)
+				{	List<EL.Instance> instL = value as List<EL.Instance>;
 					IList<EL.IValueRef> valRefL = new List<EL.IValueRef>();
 					foreach (EL.Instance val in instL)
 					{	if (val != null)
@@ -610,31 +610,31 @@ namespace Essential.Runtime.TransformationInterpreter
 					}
 					targetInstance.AddProperty(targetProperty, valRefL);
 				}
-				else if (valx is List<object>)
-				{	bool error1 = false;
-					foreach (object val in (List<object>)valx)
+				else if (value is List<object>)
+				{	bool invalidItem = false;
+					foreach (object val in (List<object>)value)
 					{	string sval = val as string;
 						if (sval != null)
 						{	EL.IValueRef valref = new EL.ValueRef { Ref=sval };
 							targetInstance.AddProperty(targetProperty, valref);
 						}
 						else
-						{	error1 = true;
+						{	invalidItem = true;
 							break;
 						}
 					}
-					if (error1)
+					if (invalidItem)
 					{	Log.WriteLine(EOutputMessageSource.Interpreter, "{0}Invalid expression: {1} at {2}", IdentLevel(), sts.Expression.FullText, sts.Expression.Span);
 
 					}
 				}
-				else if (valx is IList<EL.EnumItem>)
-				{	IList<EL.EnumItem> valueL = (IList<EL.EnumItem>)valx;
+				else if (value is IList<EL.EnumItem>)
+				{	IList<EL.EnumItem> valueL = (IList<EL.EnumItem>)value;
 					// Only the key of the first enum item is stored; the other items are ignored.
 					targetInstance.AddProperty(targetProperty, valueL[0].Key);
 				}
 				else
-				{	targetInstance.AddProperty(targetProperty, valx);
+				{	targetInstance.AddProperty(targetProperty, value);
 				}
 			}
 		}
@@ -777,13 +777,13 @@ namespace Essential.Runtime.TransformationInterpreter
 			else if (expression is ListBuilderExpression)
 			{   ListBuilderExpression lb = (ListBuilderExpression)expression;
                 if (lb.Expression != null)
-                {   object res1 = EvaluateExpression(lb.Expression);
-                    if (res1 == null) return null;
+                {   object value = EvaluateExpression(lb.Expression);
+                    if (value == null) return null;
                     // A value that is already a list is returned as is; a single value is wrapped
                     // in a one-item list.
-                    if (res1 is System.Collections.IList)
-                        return res1;
-                    return new List<object> { res1 };
+                    if (value is System.Collections.IList)
+                        return value;
+                    return new List<object> { value };
                 }
                 else if (lb.ExpressionList != null)
                 {   List<object> mlist = new List<object>();
@@ -798,22 +798,22 @@ namespace Essential.Runtime.TransformationInterpreter
             else if (expression is DeriveExpression)
             {   DeriveExpression de = (DeriveExpression)expression;                       
                 object derived = EvaluateExpression(de.Expression);
-                EL.Instance ins1 = derived as EL.Instance;
+                EL.Instance source = derived as EL.Instance;
                 // A reference property gives a list of instances; its first item is derived.
-                if (ins1 == null && derived is IList<EL.Instance>)
-                    ins1 = ((IList<EL.Instance>)derived)[0];
+                if (source == null && derived is IList<EL.Instance>)
+                    source = ((IList<EL.Instance>)derived)[0];
                 // A plain name gives the instance of its symbol, as in a forall derive; a derive of
                 // nothing, such as an unset reference, gives nothing.
-                if (ins1 == null && derived is string && this.SymbolTable.ContainsKey((string)derived))
-                    ins1 = this.SymbolTable[(string)derived].Value as EL.Instance;
-                if (ins1 == null)
+                if (source == null && derived is string && this.SymbolTable.ContainsKey((string)derived))
+                    source = this.SymbolTable[(string)derived].Value as EL.Instance;
+                if (source == null)
                     return null;
                 // The target type comes from ReturnType, set by the enclosing value transfer, so a
                 // derive works only inside an assignment.
-                M2MRule rule = SelectRuleToApply(this.SymbolTable.ReturnType as IType, ins1.Type);        
+                M2MRule rule = SelectRuleToApply(this.SymbolTable.ReturnType as IType, source.Type);        
                 
                 List<object> pars = new List<object>();
-                pars.Add(ins1);
+                pars.Add(source);
                 
                 return this.ExecuteRule(rule, pars);
             }
@@ -827,17 +827,17 @@ namespace Essential.Runtime.TransformationInterpreter
                 if (exprValueCast == null)
                 {   string symbol = exprValue as string;
                     if (this.SymbolTable.ContainsKey(symbol))
-                    {   EL.Instance ins2 = this.SymbolTable[symbol].Value as EL.Instance;
-                        if (ins2 != null)
+                    {   EL.Instance symbolInstance = this.SymbolTable[symbol].Value as EL.Instance;
+                        if (symbolInstance != null)
                         {   exprValueCast = new List<EL.Instance>();
-                            exprValueCast.Add(ins2);
+                            exprValueCast.Add(symbolInstance);
                         }
                     }
                 }
                 // Descenpaqueta la lista de objetos y ejecuta por cada uno la regla obtenida
                 // desde el objeto de retorno.
                 if (exprValueCast != null)
-                {   foreach (EL.Instance ins1 in exprValueCast)
+                {   foreach (EL.Instance source in exprValueCast)
                     {				
                         IType targetType;
                         // For a list-typed property each item is derived to the list's element
@@ -851,14 +851,14 @@ namespace Essential.Runtime.TransformationInterpreter
                             IdentLevel(), this.SymbolTable.ReturnType, fade.Span);
                             return null;
                         }
-                        M2MRule rule = SelectRuleToApply(targetType, ins1.Type);
+                        M2MRule rule = SelectRuleToApply(targetType, source.Type);
                         if (rule == null)
                         {   Log.WriteLine(EOutputMessageSource.Interpreter, "{0}Not rule found for converting from {1} to {2} in {3}",
-                            IdentLevel(), ins1.Type.ToString(), targetType.FullTypeName, fade.Span);
+                            IdentLevel(), source.Type.ToString(), targetType.FullTypeName, fade.Span);
                             return null;
                         }
                         List<object> pars = new List<object>();
-                        pars.Add(ins1);
+                        pars.Add(source);
 
                         // Rules that end with a null-valued return add nothing to the result.
                         IList<EL.Instance> res = ExecuteRule(rule, pars);
@@ -915,23 +915,23 @@ namespace Essential.Runtime.TransformationInterpreter
 			return null;                
 		}
 		private object EvaluateExpressionOn(object objectRoot, Expression expRest)
-        {	EL.Instance ins0 = objectRoot as EL.Instance;
+        {	EL.Instance instance = objectRoot as EL.Instance;
 			// On a list of instances only the first item is navigated.
-			if (ins0 == null && objectRoot is IList<EL.Instance>)
-			{	ins0 = ((IList<EL.Instance>)objectRoot)[0];
+			if (instance == null && objectRoot is IList<EL.Instance>)
+			{	instance = ((IList<EL.Instance>)objectRoot)[0];
 			}
-			if (ins0 != null)
-			{	TerminalExpression endTrm0 = expRest as TerminalExpression;
-				if (endTrm0 != null)
-				{	string propName = endTrm0.Value;
-					return GetValueOfProperty(ins0, propName);
+			if (instance != null)
+			{	TerminalExpression terminal = expRest as TerminalExpression;
+				if (terminal != null)
+				{	string propName = terminal.Value;
+					return GetValueOfProperty(instance, propName);
 				}
 				DotIdExpression dotId = expRest as DotIdExpression;
 				if (dotId != null)
 				{	TerminalExpression incomingTrm = dotId.Left as TerminalExpression;
 					if (incomingTrm != null)
 					{	string incomingProp = incomingTrm.Value;
-						object innerObject = GetValueOfProperty(ins0, incomingProp);
+						object innerObject = GetValueOfProperty(instance, incomingProp);
 						return EvaluateExpressionOn(innerObject, dotId.Right);                       
 					}
 					throw new TrxRuntimeException("TerminalExpression expected under DotIdExpression: '{0}' at {1}", dotId.FullText, dotId.Span.ToString());
@@ -1005,7 +1005,7 @@ namespace Essential.Runtime.TransformationInterpreter
 
 		private IList<EL.Instance> RetrieveOppositeListOfObjectFor(EL.Instance ins, string property,
 			IOppositePropertyInfo oppositeInfo)
-		{	IList<EL.Instance> prperyL = new List<EL.Instance>();
+		{	IList<EL.Instance> referringInstances = new List<EL.Instance>();
 
 			// The opposite type must be a list of reference types here; any other shape makes the
 			// cast throw.
@@ -1017,10 +1017,10 @@ namespace Essential.Runtime.TransformationInterpreter
 			// ends in the same text is also scanned.
 			foreach (EL.Instance candidateIns in ResourceLocator.LocateModelElementByType<EL.Instance>(totalStructure).Where(x => x.Type.FullTypeName.EndsWith(baseType)))
 			{	if (InstanceRefencesInProperty(candidateIns, ins, oppositeInfo.Property.Name))
-				{	prperyL.Add(candidateIns);
+				{	referringInstances.Add(candidateIns);
 				}
 			}
-			return prperyL;
+			return referringInstances;
 		}
 
 		private EL.Instance RetrieveOppositeObjectFor(EL.Instance ins, string property, 
@@ -1055,9 +1055,9 @@ namespace Essential.Runtime.TransformationInterpreter
 		}
 
 		private IOppositePropertyInfo LocateAsOppositeProperty(EL.Instance ins, string property)
-		{	EL.TypeDef td1 = ResourceLocator
+		{	EL.TypeDef typeDef = ResourceLocator
 				.LocateModelElementByName<EL.TypeDef>(ins.Type.FullTypeName, ins.ElementInfo.SearchSpace).FirstOrDefault();
-			return ResourceLocator.CompositeTypeProvider.GetOppositeProperties(td1.ElementInfo.FullQualifiedName).FirstOrDefault(oppo => oppo.Property.Opposite.Name ==  property);
+			return ResourceLocator.CompositeTypeProvider.GetOppositeProperties(typeDef.ElementInfo.FullQualifiedName).FirstOrDefault(oppo => oppo.Property.Opposite.Name ==  property);
 		}
 
 		private IList<T> ResolveInstanceRefsTo<T>(EL.IPropertyValue propVal, EL.Instance fromPoint)
@@ -1247,8 +1247,8 @@ namespace Essential.Runtime.TransformationInterpreter
 			while(item!=null)
 			{	var asNS = item as EL.NameSpace;
 				var asEFile = item as EL.EssentialFile;
-				var asT2NS = item as Namespace;
-				var asT2File = item as TransformationFile;
+				var asTrxNS = item as Namespace;
+				var asTrxFile = item as TransformationFile;
 				if (asNS != null)
 				{	ns.Add(asNS.Name);
 				}
@@ -1258,11 +1258,11 @@ namespace Essential.Runtime.TransformationInterpreter
 							ns.Add(nsRef.Namespace);
 					}
 				}
-				else if (asT2NS != null)
-				{	ns.Add(asT2NS.Name);
+				else if (asTrxNS != null)
+				{	ns.Add(asTrxNS.Name);
 				}
-				else if (asT2File != null)
-				{	foreach (UsingDecl decl in asT2File.UsingDeclarations)
+				else if (asTrxFile != null)
+				{	foreach (UsingDecl decl in asTrxFile.UsingDeclarations)
 					{	ns.Add(decl.Ref.FullText);
 					}
 				}
