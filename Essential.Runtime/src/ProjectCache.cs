@@ -79,7 +79,7 @@ namespace Essential.Runtime
 		{
 			// Keys are collected into an array first because RemoveFile mutates _modelFiles, which
 			// would break a live enumeration.
-			var keys = _modelFiles.Values.Where(m1 => (m1.ParsedContent == model)).Select(m1 => m1.FullPath).ToArray();
+			var keys = _modelFiles.Values.Where(entry => (entry.ParsedContent == model)).Select(entry => entry.FullPath).ToArray();
 
 			foreach (var key in keys)
 			{

@@ -154,9 +154,9 @@ namespace Essential.Runtime
 			if (iOp != null)
 			{
 				var dicOppositeLinkLastPart = GetOrCreateLinkBucketIn(_dicOppositeLink, target.ElementInfo.FullQualifiedName);
-				var bucket2 = GetOrCreateLinkBucketIn(dicOppositeLinkLastPart, iOp.Name);
+				var oppositeBucket = GetOrCreateLinkBucketIn(dicOppositeLinkLastPart, iOp.Name);
 
-				bucket2.Add(oLink);
+				oppositeBucket.Add(oLink);
 			}
 		}
 
@@ -286,18 +286,18 @@ namespace Essential.Runtime
 
 		private static void BreakOneDirectionLink(Dictionary<string, Dictionary<string, List<ObjectLink>>> dic, string key, string propertyName, ObjectLink link)
 		{
-			var projectLink = GetLinkBucketIn(dic, key);
+			var propertyBuckets = GetLinkBucketIn(dic, key);
 
-			if (projectLink != null)
+			if (propertyBuckets != null)
 			{
-				var linksBucket = GetLinkBucketIn(projectLink, propertyName);
+				var linksBucket = GetLinkBucketIn(propertyBuckets, propertyName);
 
 				if (linksBucket != null)
 				{
 					linksBucket.Remove(link);
 					// Only the property bucket is dropped when empty; the outer entry for the
 					// instance stays even with no buckets left.
-					CleanBucketIfEmpty(projectLink, linksBucket, propertyName);
+					CleanBucketIfEmpty(propertyBuckets, linksBucket, propertyName);
 				}
 			}
 		}

@@ -117,29 +117,29 @@ namespace Essential.Runtime.Packages
         /// </summary>
         private static ArrayList GenerateFileList(string Dir)
         {
-            ArrayList fils = new ArrayList();
+            ArrayList files = new ArrayList();
             bool Empty = true;
 
             foreach (string file in Directory.GetFiles(Dir))
             {
-                fils.Add(file);
+                files.Add(file);
                 Empty = false;
             }
             if (Empty)
             {
                 if (Directory.GetDirectories(Dir).Length == 0)
                 {
-                    fils.Add(Dir + "/");
+                    files.Add(Dir + "/");
                 }
             }
-            foreach (string dirs in Directory.GetDirectories(Dir))
+            foreach (string subDir in Directory.GetDirectories(Dir))
             {
-                foreach (object obj in GenerateFileList(dirs))
+                foreach (object file in GenerateFileList(subDir))
                 {
-                    fils.Add(obj);
+                    files.Add(file);
                 }
             }
-            return fils;
+            return files;
         }
 
         // Se desempaqueta el zip

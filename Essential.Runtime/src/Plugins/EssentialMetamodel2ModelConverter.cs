@@ -99,10 +99,10 @@ namespace Essential.Runtime.Plugins
             {
                 AddEnumAsInstance(root, enumDef, ++enumCount);
 
-                int iemCount = 0;
+                int itemCount = 0;
                 foreach (IEnumItem item in enumDef.Items)
                 {
-                    AddEnumItemAsInstance(root, item, enumCount, ++iemCount);
+                    AddEnumItemAsInstance(root, item, enumCount, ++itemCount);
                 }
             }
 
@@ -121,12 +121,12 @@ namespace Essential.Runtime.Plugins
             int enumCount = 0;
             foreach (var ns in nsDic.Values)
             {
-                var x = new Instance();
-                x.Type = new PrimitiveType { Name = "Namespace" };
-                x.Name = BuildReferenceForNamespace(++nsCount); 
-                x.AddProperty("Name", ns.Name);
+                var nsInstance = new Instance();
+                nsInstance.Type = new PrimitiveType { Name = "Namespace" };
+                nsInstance.Name = BuildReferenceForNamespace(++nsCount); 
+                nsInstance.AddProperty("Name", ns.Name);
                 var propClase = new PropertyValue();
-                x.Properties.Add(propClase);
+                nsInstance.Properties.Add(propClase);
                 propClase.Name = "Classes";
                 foreach (IDefinition type in ns.Defs)
                 {
@@ -136,7 +136,7 @@ namespace Essential.Runtime.Plugins
                     }
                 }
                 var propEnum = new PropertyValue();
-                x.Properties.Add(propEnum);
+                nsInstance.Properties.Add(propEnum);
                 propEnum.Name = "Enums";
                 foreach (IDefinition type in ns.Defs)
                 {
@@ -145,7 +145,7 @@ namespace Essential.Runtime.Plugins
                         propEnum.Refs.Add(new ValueRef() { Ref = String.Format("EN{0}", ++enumCount) });
                     }
                 }
-                rootNs.Defs.Add(x);
+                rootNs.Defs.Add(nsInstance);
             }
         }
 

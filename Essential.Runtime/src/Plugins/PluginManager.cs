@@ -26,12 +26,12 @@ namespace Essential.Runtime.Plugins
             if (!searchDirectory.Exists) return;
             foreach (FileInfo fi in searchDirectory.GetFiles("*.essprj", SearchOption.AllDirectories))
             {
-                String pl = Path.GetFileNameWithoutExtension(fi.Name);
+                String pluginName = Path.GetFileNameWithoutExtension(fi.Name);
                  // Name, description and label all take the file name. Author and version are
                  // fixed placeholder values.
-                 PluginEntry  plug = new PluginEntry(pl, pl, pl, "pj", "0.1", fi, true);
+                 PluginEntry  plug = new PluginEntry(pluginName, pluginName, pluginName, "pj", "0.1", fi, true);
 
-                this.Plugins[pl] = plug; 
+                this.Plugins[pluginName] = plug; 
             }
 
         }
@@ -65,8 +65,8 @@ namespace Essential.Runtime.Plugins
                 .Select(ins => ins.ElementInfo.ModelRoot)
                 .Distinct()
                 .ToArray();
-            foreach(IModel mv in toRemove)
-                pm.ResourceLocator.RemoveModel(mv);
+            foreach(IModel modelRoot in toRemove)
+                pm.ResourceLocator.RemoveModel(modelRoot);
             // Adds the converted metamodel in place of the removed models, so the transformation
             // resolves EssentialModel against the caller's metamodel.
             pm.ResourceLocator.AddParsedFileModel("inmemoryfile-metadata", model, false);

@@ -95,8 +95,8 @@ namespace Essential.Runtime.TransformationInterpreter
             if (!Directory.Exists(inDir))
                 return;
             if (!Directory.Exists(outDir)) {
-                var d1 = new DirectoryInfo(outDir);
-                d1.Create();
+                var outDirInfo = new DirectoryInfo(outDir);
+                outDirInfo.Create();
             }
 
             var currentDir = new DirectoryInfo(inDir);

@@ -18,7 +18,7 @@ namespace Essential.Runtime.UserEscape.CSharp
         {
             // The provider is created per call, and no compiler options beyond these parameters
             // are set.
-            CodeDomProvider foo = CodeDomProvider.CreateProvider("CSharp");
+            CodeDomProvider provider = CodeDomProvider.CreateProvider("CSharp");
 
             CompilerParameters parameters = new CompilerParameters();
 
@@ -39,7 +39,7 @@ namespace Essential.Runtime.UserEscape.CSharp
                 parameters.ReferencedAssemblies.Add(referencedAssembly);
             }
 
-            return foo.CompileAssemblyFromSource(parameters, new string[] { fullSource });
+            return provider.CompileAssemblyFromSource(parameters, new string[] { fullSource });
         }
 
         static public Assembly CompileAssembly(string outputFile,
