@@ -285,20 +285,20 @@ namespace Essential.Runtime.TransformationInterpreter
             {
                 var key = prop.Name;
 
-                string texExpr = null;
+                string exprText = null;
                 // A property with no expression throws on ToString. That exception is caught here
                 // and the token falls back to an empty string.
                 try
                 {
                     // The token value is the expression's text, not its evaluated value.
-                    texExpr = prop.Expression.ToString();
+                    exprText = prop.Expression.ToString();
                 }
                 catch
                 {
-                    texExpr = null;
+                    exprText = null;
                 }
 
-                var value = (texExpr==null)?string.Empty: texExpr.ToString();
+                var value = (exprText==null)?string.Empty: exprText.ToString();
 
                 properties.Add(key, value);
             }
