@@ -24,19 +24,19 @@ namespace Essential.Model.EssentialLang
 		public override void Visit(Action<IModelElement> action)
 		{
 			action(this);
-			foreach (var eje in Inheritance)
+			foreach (var baseType in Inheritance)
 			{
-				eje.Visit(action);
+				baseType.Visit(action);
 			}
 
-			foreach (var eje in TypeDefinitions)
+			foreach (var property in TypeDefinitions)
 			{
-				eje.Visit(action);
+				property.Visit(action);
 			}
 
-			foreach (var eje in this.partialDefinitions)
+			foreach (var partialDefinition in this.partialDefinitions)
 			{
-				eje.Visit(action);
+				partialDefinition.Visit(action);
 			}
 		}
 

@@ -22,9 +22,9 @@ namespace Essential.Model.EssentialLang
 		public override void Visit(Action<IModelElement> action)
 		{
 			action(this);
-			foreach (var eje in Items)
+			foreach (var item in Items)
 			{
-				eje.Visit(action);
+				item.Visit(action);
 			}
 		}
 	}

@@ -272,9 +272,9 @@ namespace Essential.Model.EssentialLang
 			// Type is handed to the action directly and is not walked, so parts inside it such as
 			// a list value type are not visited.
 			action(this.Type);
-			foreach (var eje in Properties)
+			foreach (var propertyValue in Properties)
 			{
-				eje.Visit(action);
+				propertyValue.Visit(action);
 			}
 		}
 

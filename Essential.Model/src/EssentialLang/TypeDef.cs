@@ -17,11 +17,11 @@ namespace Essential.Model.EssentialLang
 		/// </summary>
 		public IProperty GetTypeDefition(string name)
 		{
-			foreach (IProperty eje in this.TypeDefinitions)
+			foreach (IProperty property in this.TypeDefinitions)
 			{
-				if (eje.Name.Equals(name))
+				if (property.Name.Equals(name))
 				{
-					return eje;
+					return property;
 				}
 			}
 
@@ -46,14 +46,14 @@ namespace Essential.Model.EssentialLang
 		public override void Visit(Action<IModelElement> action)
 		{
 			action(this);
-			foreach (var eje in this.inheritance)
+			foreach (var baseType in this.inheritance)
 			{
-				eje.Visit(action);
+				baseType.Visit(action);
 			}
 
-			foreach (var eje in this.typeDefinitions)
+			foreach (var property in this.typeDefinitions)
 			{
-				eje.Visit(action);
+				property.Visit(action);
 			}
 		}
 	}
