@@ -132,7 +132,7 @@ namespace Essential.Model.EssentialLang
 			}
 		}
 
-		private void AddPropertyRef(string propertyName, IValueRef refe)
+		private void AddPropertyRef(string propertyName, IValueRef valueRef)
 		{
 			// A same-named property that holds no references is not reused, so a second entry with
 			// that name is added.
@@ -143,7 +143,7 @@ namespace Essential.Model.EssentialLang
 				property.Name = propertyName;
 				Properties.Add(property);
 			}
-			property.Refs.Add(refe);
+			property.Refs.Add(valueRef);
 		}
         
 		private void AddPropertyRefs(string propertyName, IList<IValueRef> refs)
@@ -158,9 +158,9 @@ namespace Essential.Model.EssentialLang
 			// A null list still creates an empty property entry.
 			if (refs != null)
 			{
-				foreach (IValueRef refe in refs)
+				foreach (IValueRef valueRef in refs)
 				{
-					property.Refs.Add(refe);
+					property.Refs.Add(valueRef);
 				}
 			}
 		}

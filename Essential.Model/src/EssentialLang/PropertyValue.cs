@@ -103,9 +103,9 @@ namespace Essential.Model.EssentialLang
 				this.Expression.Visit(action);
 			}
 
-			foreach (var reff in this.Refs)
+			foreach (var valueRef in this.Refs)
 			{
-				reff.Visit(action);
+				valueRef.Visit(action);
 			}
 
 			foreach (Instance instance in this.instances)
