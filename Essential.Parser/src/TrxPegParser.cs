@@ -36,51 +36,51 @@ namespace Essential.Parser
 		{
 			// A script is using directives, then namespaces. Everything must be consumed or a
 			// fatal error is raised.
-			return TreeNT(1, () =>And(() =>S()&&OptRepeat(() =>UsingDec())&&S()&&OptRepeat(() =>NameSpaceDef())&&S()&&expect_file_end()));
+			return TreeNT((int)ETrxPegParser.TrxSpec, () =>And(() =>S()&&OptRepeat(() =>UsingDec())&&S()&&OptRepeat(() =>NameSpaceDef())&&S()&&expect_file_end()));
 		}
 		public bool UsingDec()
 		{
-			return TreeNT(10, () =>And(() =>Char('u','s','i','n','g')&&S()&&(DotId()||Fatal("<<DotId>> expected"))&&(S()&&(Char(';')||Fatal("<<';'>> expected"))&&S())));
+			return TreeNT((int)ETrxPegParser.UsingDec, () =>And(() =>Char('u','s','i','n','g')&&S()&&(DotId()||Fatal("<<DotId>> expected"))&&(S()&&(Char(';')||Fatal("<<';'>> expected"))&&S())));
 		}
 		public bool NameSpaceDef()
 		{
-			return TreeNT(20, () =>And(() =>Char("namespace")&&S()&&(DotId()||Fatal("<<DotId>> expected"))&&(S()&&(Char('{')||Fatal("<<'{'>> expected"))&&(S()&&OptRepeat(() =>TransformationDef())&&(Char('}')||Fatal("<<'}'>> expected"))&&S()))));
+			return TreeNT((int)ETrxPegParser.NameSpaceDef, () =>And(() =>Char("namespace")&&S()&&(DotId()||Fatal("<<DotId>> expected"))&&(S()&&(Char('{')||Fatal("<<'{'>> expected"))&&(S()&&OptRepeat(() =>TransformationDef())&&(Char('}')||Fatal("<<'}'>> expected"))&&S()))));
 		}
 		public bool TransformationDef()
 		{
-			return TreeAST(30, () =>Map()||Transformation()||M2MTransformation());
+			return TreeAST((int)ETrxPegParser.TransformationDef, () =>Map()||Transformation()||M2MTransformation());
 		}
 		public bool Map()
 		{
 			// Either an empty "[]" or one or more string pairs. An optional ", default: ..." item
 			// and one trailing comma are allowed before the closing bracket.
-			return TreeNT(40, () =>And(() =>Id()&&S()&&Char(':', ':', '=')&&S()&&Char('[')&&S()&&(And(() =>Char(']')&&S())||And(() =>MapItem()&&S()&&OptRepeat(() =>And(() =>Char(',')&&S()&&MapItem()))&&S()&&Option(() =>DefaultMapItem())&&S()&&Option(() =>Char(','))&&S()&&Char(']')&&S()))));
+			return TreeNT((int)ETrxPegParser.Map, () =>And(() =>Id()&&S()&&Char(':', ':', '=')&&S()&&Char('[')&&S()&&(And(() =>Char(']')&&S())||And(() =>MapItem()&&S()&&OptRepeat(() =>And(() =>Char(',')&&S()&&MapItem()))&&S()&&Option(() =>DefaultMapItem())&&S()&&Option(() =>Char(','))&&S()&&Char(']')&&S()))));
 		}
 		public bool MapItem()
 		{
-			return TreeNT(41, () =>And(() =>StringLiteral()&&S()&&Char(':')&&S()&&StringLiteral()&&S()));
+			return TreeNT((int)ETrxPegParser.MapItem, () =>And(() =>StringLiteral()&&S()&&Char(':')&&S()&&StringLiteral()&&S()));
 		}
 		public bool DefaultMapItem()
 		{
 			// The leading comma belongs to this item, so it is tried after the repeated pair list
 			// stops at a comma it cannot extend.
-			return TreeNT(42, () =>And(() =>Char(',')&&S()&&Char('d','e','f','a','u','l','t')&&S()&&Char(':')&&S()&&StringLiteral()&&S()));
+			return TreeNT((int)ETrxPegParser.DefaultMapItem, () =>And(() =>Char(',')&&S()&&Char('d','e','f','a','u','l','t')&&S()&&Char(':')&&S()&&StringLiteral()&&S()));
 		}
 		public bool Transformation()
 		{
-			return TreeNT(60, () =>And(() =>Char("transformation")&&S()&&(Id()||Fatal("<<Id>> expected"))&&(S()&&(Char('(')||Fatal("<<'('>> expected"))&&(S()&&Option(() =>FormalParamList())&&(Char(')')||Fatal("<<')'>> expected"))&&(S()&&(Char('{')||Fatal("<<'{'>> expected"))&&(S()&&StatementList()&&(Char('}')||Fatal("<<'}'>> expected"))&&S()))))));
+			return TreeNT((int)ETrxPegParser.Transformation, () =>And(() =>Char("transformation")&&S()&&(Id()||Fatal("<<Id>> expected"))&&(S()&&(Char('(')||Fatal("<<'('>> expected"))&&(S()&&Option(() =>FormalParamList())&&(Char(')')||Fatal("<<')'>> expected"))&&(S()&&(Char('{')||Fatal("<<'{'>> expected"))&&(S()&&StatementList()&&(Char('}')||Fatal("<<'}'>> expected"))&&S()))))));
 		}
 		public bool FormalParamList()
 		{
-			return TreeNT(61, () =>And(() =>FormalParam()&&S()&&OptRepeat(() =>And(() =>Char(',')&&S()&&(FormalParam()||Fatal("<<FormalParam>> expected"))&&(S())))&&S()));
+			return TreeNT((int)ETrxPegParser.FormalParamList, () =>And(() =>FormalParam()&&S()&&OptRepeat(() =>And(() =>Char(',')&&S()&&(FormalParam()||Fatal("<<FormalParam>> expected"))&&(S())))&&S()));
 		}
 		public bool FormalParam()
 		{
-			return TreeNT(62, () =>And(() =>TypeRef()&&S()&&(Id()||Fatal("<<Id>> expected"))&&(S())));
+			return TreeNT((int)ETrxPegParser.FormalParam, () =>And(() =>TypeRef()&&S()&&(Id()||Fatal("<<Id>> expected"))&&(S())));
 		}
 		public bool StatementList()
 		{
-			return TreeNT(80, () =>And(() =>OptRepeat(() =>And(() =>Statement()&&S()))&&S()));
+			return TreeNT((int)ETrxPegParser.StatementList, () =>And(() =>OptRepeat(() =>And(() =>Statement()&&S()))&&S()));
 		}
 		public bool Statement()
 		{
@@ -88,77 +88,77 @@ namespace Essential.Parser
 			// all three can start with an identifier; a failed alternative backtracks to the
 			// statement start. The template application comes before the call, whose missing ';'
 			// is fatal.
-			return TreeNT(81, () =>ForeachStatement()||IfStatement()||DeclarationStatement()||ApplyTemplate()||And(() =>TransformationCall()&&S()&&(Char(';')||Fatal("<<';'>> expected"))&&S())||SerializeModel());
+			return TreeNT((int)ETrxPegParser.Statement, () =>ForeachStatement()||IfStatement()||DeclarationStatement()||ApplyTemplate()||And(() =>TransformationCall()&&S()&&(Char(';')||Fatal("<<';'>> expected"))&&S())||SerializeModel());
 		}
 		public bool DeclarationStatement()
 		{
-			return TreeNT(84, () =>And(() =>TypeRef()&&S()&&Id()&&S()&&Option(() =>Initialization())&&Char(';')&&S()));
+			return TreeNT((int)ETrxPegParser.DeclarationStatement, () =>And(() =>TypeRef()&&S()&&Id()&&S()&&Option(() =>Initialization())&&Char(';')&&S()));
 		}
 		public bool Initialization()
 		{
 			// Inside an initialization the call form is tried before a general expression, so
 			// "f(x)" becomes a TransformationCall node.
-			return TreeNT(85, () =>And(() =>Char('=')&&(S()&&(And(() =>TransformationCall()&&S())||And(() =>Expression()&&S())))));
+			return TreeNT((int)ETrxPegParser.Initialization, () =>And(() =>Char('=')&&(S()&&(And(() =>TransformationCall()&&S())||And(() =>Expression()&&S())))));
 		}
 		public bool TypeRef()
 		{
-			return TreeNT(90, () =>And(() =>(In('A','Z','a','z')||OneOf("_"))&&OptRepeat(() =>In('A','Z','a','z','0','9')||OneOf("_"))));
+			return TreeNT((int)ETrxPegParser.TypeRef, () =>And(() =>(In('A','Z','a','z')||OneOf("_"))&&OptRepeat(() =>In('A','Z','a','z','0','9')||OneOf("_"))));
 		}
 		public bool TransformationCall()
 		{
-			return TreeNT(92, () =>And(() =>Id()&&S()&&Char('(')&&S()&&Option(() =>ExpressionCommaList())&&S()&&(Char(')')||Fatal("<<')'>> expected"))));
+			return TreeNT((int)ETrxPegParser.TransformationCall, () =>And(() =>Id()&&S()&&Char('(')&&S()&&Option(() =>ExpressionCommaList())&&S()&&(Char(')')||Fatal("<<')'>> expected"))));
 		}
 		public bool ExpressionCommaList()
 		{
-			return TreeNT(94, () =>And(() =>Expression()&&S()&&OptRepeat(() =>And(() =>Char(',')&&S()&&Expression()&&S()))&&S()));
+			return TreeNT((int)ETrxPegParser.ExpressionCommaList, () =>And(() =>Expression()&&S()&&OptRepeat(() =>And(() =>Char(',')&&S()&&Expression()&&S()))&&S()));
 		}
 		public bool ApplyTemplate()
 		{
 			// "|>" is tried before '>' and ">>" before '>', since ordered choice keeps the first
 			// match and '>' alone would stop on the first character.
-			return TreeNT(95, () =>And(() =>TemplateCall()&&S()&&(GenOnlyOnce()||AppendOp()||AddOp())&&S()&&FileExpression()&&S()&&Char(';')&&S()));
+			return TreeNT((int)ETrxPegParser.ApplyTemplate, () =>And(() =>TemplateCall()&&S()&&(GenOnlyOnce()||AppendOp()||AddOp())&&S()&&FileExpression()&&S()&&Char(';')&&S()));
 		}
 		public bool GenOnlyOnce()
 		{
-			return TreeNT(96, () =>Char('|', '>'));
+			return TreeNT((int)ETrxPegParser.GenOnlyOnce, () =>Char('|', '>'));
 		}
 		public bool AddOp()
 		{
-			return TreeNT(97, () =>Char('>'));
+			return TreeNT((int)ETrxPegParser.AddOp, () =>Char('>'));
 		}
 		public bool AppendOp()
 		{
-			return TreeNT(98, () =>Char('>', '>'));
+			return TreeNT((int)ETrxPegParser.AppendOp, () =>Char('>', '>'));
 		}
 		public bool SerializeModel()
 		{
-			return TreeNT(99, () =>And(() =>Id()&&S()&&Char('>')&&S()&&(FileExpression()||Fatal("<<FileExpression>> expected"))&&(S()&&(Char(';')||Fatal("<<';'>> expected"))&&S())));
+			return TreeNT((int)ETrxPegParser.SerializeModel, () =>And(() =>Id()&&S()&&Char('>')&&S()&&(FileExpression()||Fatal("<<FileExpression>> expected"))&&(S()&&(Char(';')||Fatal("<<';'>> expected"))&&S())));
 		}
 		public bool TemplateCall()
 		{
-			return TreeNT(100, () =>And(() =>DotId()&&S()&&Char('(')&&S()&&Option(() =>ExpressionCommaList())&&Char(')')&&S()));
+			return TreeNT((int)ETrxPegParser.TemplateCall, () =>And(() =>DotId()&&S()&&Char('(')&&S()&&Option(() =>ExpressionCommaList())&&Char(')')&&S()));
 		}
 		public bool FileExpression()
 		{
 			// A bare templated string, with no extra node of its own for the wrapper.
-			return TreeAST(102, () =>TemplatedStringExpression());
+			return TreeAST((int)ETrxPegParser.FileExpression, () =>TemplatedStringExpression());
 		}
 		public bool ForeachStatement()
 		{
-			return TreeNT(104, () =>And(() =>Char('f', 'o', 'r', 'e', 'a', 'c', 'h')&&S()&&Char('(')&&S()&&TypeRef()&&S()&&Id()&&S()&&Char('i','n')&&S()&&Expression()&&S()&&Char(')')&&S()&&Char('{')&&S()&&OptRepeat(() =>Statement())&&Char('}')&&S()));
+			return TreeNT((int)ETrxPegParser.ForeachStatement, () =>And(() =>Char('f', 'o', 'r', 'e', 'a', 'c', 'h')&&S()&&Char('(')&&S()&&TypeRef()&&S()&&Id()&&S()&&Char('i','n')&&S()&&Expression()&&S()&&Char(')')&&S()&&Char('{')&&S()&&OptRepeat(() =>Statement())&&Char('}')&&S()));
 		}
 		public bool IfStatement()
 		{
-			return TreeNT(105, () =>And(() =>Char('i', 'f')&&S()&&Char('(')&&S()&&Expression()&&S()&&Char(')')&&S()&&Char('{')&&S()&&StatementList()&&Char('}')&&S()&&Option(() =>ElsePart())));
+			return TreeNT((int)ETrxPegParser.IfStatement, () =>And(() =>Char('i', 'f')&&S()&&Char('(')&&S()&&Expression()&&S()&&Char(')')&&S()&&Char('{')&&S()&&StatementList()&&Char('}')&&S()&&Option(() =>ElsePart())));
 		}
 		public bool ElsePart()
 		{
-			return TreeNT(106, () =>And(() =>Char('e', 'l', 's', 'e')&&S()&&Char('{')&&S()&&StatementList()&&Char('}')&&S()));
+			return TreeNT((int)ETrxPegParser.ElsePart, () =>And(() =>Char('e', 'l', 's', 'e')&&S()&&Char('{')&&S()&&StatementList()&&Char('}')&&S()));
 		}
 		public bool DotId()
 		{
 			// After a dot, an identifier is required, so a trailing '.' is a fatal error.
-			return TreeNT(108, () =>And(() =>Id()&&OptRepeat(() =>And(() =>Dot()&&(Id()||Fatal("<<Id>> expected"))))));
+			return TreeNT((int)ETrxPegParser.DotId, () =>And(() =>Id()&&OptRepeat(() =>And(() =>Dot()&&(Id()||Fatal("<<Id>> expected"))))));
 		}
 		public bool Dot()
 		{
@@ -166,62 +166,62 @@ namespace Essential.Parser
 		}
 		public bool TemplateExpression()
 		{
-			return TreeNT(110, () =>And(() =>DotId()&&S()&&OptRepeat(() =>And(() =>Char(';')&&S()&&Modifier()))));
+			return TreeNT((int)ETrxPegParser.TemplateExpression, () =>And(() =>DotId()&&S()&&OptRepeat(() =>And(() =>Char(';')&&S()&&Modifier()))));
 		}
 		public bool Modifier()
 		{
-			return TreeNT(112, () =>And(() =>Id()&&S()&&Char('=')&&S()&&StringLiteral()&&S()));
+			return TreeNT((int)ETrxPegParser.Modifier, () =>And(() =>Id()&&S()&&Char('=')&&S()&&StringLiteral()&&S()));
 		}
 		public bool Expression()
 		{
-			return TreeNT(120, () =>OrExpression());
+			return TreeNT((int)ETrxPegParser.Expression, () =>OrExpression());
 		}
 		public bool OrExpression()
 		{
 			// Right associative through recursion, so "a || b || c" groups as a || (b || c).
-			return TreeAST(124, () =>And(() =>AndExpression()&&S()&&Option(() =>And(() =>Char('|', '|')&&S()&&(OrExpression()||Fatal("<<OrExpression>> expected"))&&(S()))))); /* associativity = 'right' */
+			return TreeAST((int)ETrxPegParser.OrExpression, () =>And(() =>AndExpression()&&S()&&Option(() =>And(() =>Char('|', '|')&&S()&&(OrExpression()||Fatal("<<OrExpression>> expected"))&&(S()))))); /* associativity = 'right' */
 		}
 		public bool AndExpression()
 		{
-			return TreeAST(125, () =>And(() =>BinaryExpression()&&S()&&Option(() =>And(() =>Char('&', '&')&&S()&&(AndExpression()||Fatal("<<AndExpression>> expected"))&&(S()))))); /* associativity = 'right' */
+			return TreeAST((int)ETrxPegParser.AndExpression, () =>And(() =>BinaryExpression()&&S()&&Option(() =>And(() =>Char('&', '&')&&S()&&(AndExpression()||Fatal("<<AndExpression>> expected"))&&(S()))))); /* associativity = 'right' */
 		}
 		public bool BinaryExpression()
 		{
 			// Relational operators chain right to left: "a < b == c" parses as a < (b == c).
-			return TreeAST(126, () =>And(() =>Term()&&S()&&Option(() =>And(() =>RelationalOperator()&&S()&&(BinaryExpression()||Fatal("<<BinaryExpression>> expected"))&&(S()))))); /* associativity = 'right' */
+			return TreeAST((int)ETrxPegParser.BinaryExpression, () =>And(() =>Term()&&S()&&Option(() =>And(() =>RelationalOperator()&&S()&&(BinaryExpression()||Fatal("<<BinaryExpression>> expected"))&&(S()))))); /* associativity = 'right' */
 		}
 		public bool Term()
 		{
 			// BooleanLiteral precedes DotId so "true" and "false" are literals, not names.
-			return TreeAST(130, () =>NotExpression()||ParentizedTerm()||BooleanLiteral()||NumericLiteral()||DotId()||TemplatedStringExpression());
+			return TreeAST((int)ETrxPegParser.Term, () =>NotExpression()||ParentizedTerm()||BooleanLiteral()||NumericLiteral()||DotId()||TemplatedStringExpression());
 		}
 		public bool NotExpression()
 		{
-			return TreeNT(123, () =>And(() =>Char('!')&&S()&&Term()&&S()));
+			return TreeNT((int)ETrxPegParser.NotExpression, () =>And(() =>Char('!')&&S()&&Term()&&S()));
 		}
 		public bool ParentizedTerm()
 		{
-			return TreeNT(131, () =>And(() =>Char('(')&&S()&&Expression()&&S()&&Char(')')&&S()));
+			return TreeNT((int)ETrxPegParser.ParentizedTerm, () =>And(() =>Char('(')&&S()&&Expression()&&S()&&Char(')')&&S()));
 		}
 		public bool TemplatedStringExpression()
 		{
 			// Each '$' opens an embedded template expression that must be closed by another '$'. A
 			// missing close is fatal, so "a $b" cannot fall back to plain text.
-			return TreeNT(140, () =>And(() =>Char('"')&&EscapedText()&&OptRepeat(() =>And(() =>Char('$')&&S()&&TemplateExpression()&&S()&&(Char('$')||Fatal("<<'$'>> expected"))&&EscapedText()))&&(Char('"')||Fatal("<<'\"'>> expected"))));
+			return TreeNT((int)ETrxPegParser.TemplatedStringExpression, () =>And(() =>Char('"')&&EscapedText()&&OptRepeat(() =>And(() =>Char('$')&&S()&&TemplateExpression()&&S()&&(Char('$')||Fatal("<<'$'>> expected"))&&EscapedText()))&&(Char('"')||Fatal("<<'\"'>> expected"))));
 		}
 		public bool EscapedText()
 		{
 			// Text stops only before '$' or '"'; these two characters appear inside only as "\$"
 			// or "\"". Backslash pairs are tried before the single-character range so that an
 			// escape is consumed as a unit.
-			return TreeNT(142, () =>And(() =>OptRepeat(() =>Char('\\', '\\')||Char('\\', '$')||Char('\\', '\"')||(In((char)1, '!','%','[',']',(char)65535)||OneOf("#")))&&(Peek(() =>Char('$'))||(Peek(() =>Char('\"'))))));
+			return TreeNT((int)ETrxPegParser.EscapedText, () =>And(() =>OptRepeat(() =>Char('\\', '\\')||Char('\\', '$')||Char('\\', '\"')||(In((char)1, '!','%','[',']',(char)65535)||OneOf("#")))&&(Peek(() =>Char('$'))||(Peek(() =>Char('\"'))))));
 		}
 
 		#region M2M Transformations
 
 		public bool M2MTransformation()
 		{
-			return TreeNT(200, () =>And(()
+			return TreeNT((int)ETrxPegParser.M2MTransformation, () =>And(()
 				=> Char("m2m_transformation")
 					&& S()
 					&& (TypeRef() || Fatal("<<TypeRef>> expected"))
@@ -244,7 +244,7 @@ namespace Essential.Parser
 		{
 			// Form: optional "label:", a target parameter, "<<", one or more source parameters, an
 			// optional where clause, then the body.
-			return TreeNT(202, () =>And(() 
+			return TreeNT((int)ETrxPegParser.M2MRule, () =>And(() 
 				=> Option(() => M2MRuleLabel())
 					&& FormalParam()
 					&& S()
@@ -262,17 +262,17 @@ namespace Essential.Parser
 
 		public bool M2MRuleLabel()
 		{
-			return TreeNT(204, () => And(() => Id() && S() && Char(':') && S()));
+			return TreeNT((int)ETrxPegParser.M2MRuleLabel, () => And(() => Id() && S() && Char(':') && S()));
 		}
 
 		public bool WhereClause()
 		{
-			return TreeNT(205, () => And(() => Char('w', 'h', 'e', 'r', 'e') && S() && Expression() && S()));
+			return TreeNT((int)ETrxPegParser.WhereClause, () => And(() => Char('w', 'h', 'e', 'r', 'e') && S() && Expression() && S()));
 		}
 
 		public bool M2MStatement()
 		{
-			return TreeNT(206, () 
+			return TreeNT((int)ETrxPegParser.M2MStatement, () 
 				=> M2MIfStatement()
 				|| M2MReturnStatement()
 				|| ValueTransfer()
@@ -282,69 +282,69 @@ namespace Essential.Parser
 
 		public bool M2MStatementList()
 		{
-			return TreeNT(207, () =>And(() =>OptRepeat(() =>And(() =>M2MStatement()&&S()))&&S()));
+			return TreeNT((int)ETrxPegParser.M2MStatementList, () =>And(() =>OptRepeat(() =>And(() =>M2MStatement()&&S()))&&S()));
 		}
 
 		public bool M2MDeclarationStatement()
 		{
-			return TreeNT(210, () =>And(() =>TypeRef()&&S()&&IdCommaList()&&S()&&Char(';')&&S()));
+			return TreeNT((int)ETrxPegParser.M2MDeclarationStatement, () =>And(() =>TypeRef()&&S()&&IdCommaList()&&S()&&Char(';')&&S()));
 		}
 
 		public bool IdCommaList()
 		{
-			return TreeNT(212, () =>And(() =>Id()&&S()&&OptRepeat(() =>And(() =>Char(',')&&S()&&Id()&&S()))));
+			return TreeNT((int)ETrxPegParser.IdCommaList, () =>And(() =>Id()&&S()&&OptRepeat(() =>And(() =>Char(',')&&S()&&Id()&&S()))));
 		}
 
 		public bool M2MIfStatement()
 		{
-			return TreeNT(216, () =>And(() =>Char('i', 'f')&&S()&&Char('(')&&S()&&M2MRuleExpression()&&S()&&Char(')')&&S()&&Char('{')&&S()&&M2MStatementList()&&Char('}')&&S()&&Option(() =>M2MElsePart())));
+			return TreeNT((int)ETrxPegParser.M2MIfStatement, () =>And(() =>Char('i', 'f')&&S()&&Char('(')&&S()&&M2MRuleExpression()&&S()&&Char(')')&&S()&&Char('{')&&S()&&M2MStatementList()&&Char('}')&&S()&&Option(() =>M2MElsePart())));
 		}
 
 		public bool M2MElsePart()
 		{
-			return TreeNT(217, () =>And(() =>Char('e', 'l', 's', 'e')&&S()&&Char('{')&&S()&&M2MStatementList()&&Char('}')&&S()));
+			return TreeNT((int)ETrxPegParser.M2MElsePart, () =>And(() =>Char('e', 'l', 's', 'e')&&S()&&Char('{')&&S()&&M2MStatementList()&&Char('}')&&S()));
 		}
 
 		public bool ValueTransfer()
 		{
-			return TreeNT(220, () =>And(() =>DotId()&&S()&&Char('=')&&S()&&M2MRuleExpression()&&S()&&Char(';')&&S()));
+			return TreeNT((int)ETrxPegParser.ValueTransfer, () =>And(() =>DotId()&&S()&&Char('=')&&S()&&M2MRuleExpression()&&S()&&Char(';')&&S()));
 		}
 
 		public bool M2MRuleExpression()
 		{
 			// A call like "f(x)" and "T << e" are matched before the operator chain; otherwise the
 			// identifier alone would be taken as a term.
-			return TreeNT(230, () =>CallExpression()||DeriveExpression()||M2MOrExpression());
+			return TreeNT((int)ETrxPegParser.M2MRuleExpression, () =>CallExpression()||DeriveExpression()||M2MOrExpression());
 		}
 
 		public bool M2MOrExpression()
 		{
 			// Right associative: "a || b || c" nests as a || (b || c). The right operand is a full
 			// M2MRuleExpression, so a call or derive expression may follow the operator.
-			return TreeAST(232, () =>And(() =>M2MAndExpression()&&S()&&Option(() =>And(() =>Char('|', '|')&&S()&&(M2MRuleExpression()||Fatal("<<M2MRuleExpression>> expected"))&&(S()))))); /* associativity = 'right' */
+			return TreeAST((int)ETrxPegParser.M2MOrExpression, () =>And(() =>M2MAndExpression()&&S()&&Option(() =>And(() =>Char('|', '|')&&S()&&(M2MRuleExpression()||Fatal("<<M2MRuleExpression>> expected"))&&(S()))))); /* associativity = 'right' */
 		}
 
 		public bool M2MAndExpression()
 		{
-			return TreeAST(233, () =>And(() =>M2MBinaryExpression()&&S()&&Option(() =>And(() =>Char('&', '&')&&S()&&(M2MRuleExpression()||Fatal("<<M2MRuleExpression>> expected"))&&(S()))))); /* associativity = 'right' */
+			return TreeAST((int)ETrxPegParser.M2MAndExpression, () =>And(() =>M2MBinaryExpression()&&S()&&Option(() =>And(() =>Char('&', '&')&&S()&&(M2MRuleExpression()||Fatal("<<M2MRuleExpression>> expected"))&&(S()))))); /* associativity = 'right' */
 		}
 
 		public bool M2MBinaryExpression()
 		{
-			return TreeAST(234, () =>And(() =>IndexedExpression()&&S()&&Option(() =>And(() =>RelationalOperator()&&S()&&(M2MRuleExpression()||Fatal("<<M2MRuleExpression>> expected"))&&(S()))))); /* associativity = 'right' */
+			return TreeAST((int)ETrxPegParser.M2MBinaryExpression, () =>And(() =>IndexedExpression()&&S()&&Option(() =>And(() =>RelationalOperator()&&S()&&(M2MRuleExpression()||Fatal("<<M2MRuleExpression>> expected"))&&(S()))))); /* associativity = 'right' */
 		}
 
 		public bool IndexedExpression()
 		{
 			// Zero or more "[term]" suffixes; each index is a single term, not a full expression.
-			return TreeAST(244, () =>And(() =>M2MTerm()&&S()&&OptRepeat(() =>And(() =>Char('[')&&S()&&M2MTerm()&&S()&&(Char(']')||Fatal("<<']'>> expected"))&&S()))));
+			return TreeAST((int)ETrxPegParser.IndexedExpression, () =>And(() =>M2MTerm()&&S()&&OptRepeat(() =>And(() =>Char('[')&&S()&&M2MTerm()&&S()&&(Char(']')||Fatal("<<']'>> expected"))&&S()))));
 		}
 
 		public bool M2MTerm()
 		{
 			// Null is tried before DotId, and literals before DotId and string templates, so
 			// "null", "true" and "false" become literals rather than identifiers.
-			return TreeAST(246, () 
+			return TreeAST((int)ETrxPegParser.M2MTerm, () 
 				=> M2MNotExpression()
 				|| ListExpression()
 				|| Null()
@@ -360,51 +360,51 @@ namespace Essential.Parser
 		{
 			// A list holding a derive expression is tried first; if it fails, the brackets are
 			// reparsed as a comma-separated expression list.
-			return TreeNT(240, () 
+			return TreeNT((int)ETrxPegParser.ListExpression, () 
 				=> And(() => Char('[') && S() && DeriveExpression() && S() && Char(']') && S())
 				|| And(() => Char('[') && S() && ExpressionCommaList() && S() && (Char(']') || Fatal("<<']'>> expected")) && S()));
 		}
 
 		public bool M2MNotExpression()
 		{
-			return TreeNT(231, () =>And(() =>Char('!')&&S()&&M2MTerm()&&S()));
+			return TreeNT((int)ETrxPegParser.M2MNotExpression, () =>And(() =>Char('!')&&S()&&M2MTerm()&&S()));
 		}
 
 		public bool CallExpression()
 		{
-			return TreeNT(250, () =>And(() =>Id()&&S()&&Char('(')&&S()&&Option(() =>CallArguments())&&S()&&Char(')')&&S()));
+			return TreeNT((int)ETrxPegParser.CallExpression, () =>And(() =>Id()&&S()&&Char('(')&&S()&&Option(() =>CallArguments())&&S()&&Char(')')&&S()));
 		}
 
 		public bool CallArguments()
 		{
-			return TreeNT(252, () =>And(() =>CallArgument()&&S()&&OptRepeat(() =>And(() =>Char(',')&&S()&&CallArgument()&&S()))));
+			return TreeNT((int)ETrxPegParser.CallArguments, () =>And(() =>CallArgument()&&S()&&OptRepeat(() =>And(() =>Char(',')&&S()&&CallArgument()&&S()))));
 		}
 
 		public bool CallArgument()
 		{
-			return TreeNT(253, () =>M2MRuleExpression());
+			return TreeNT((int)ETrxPegParser.CallArgument, () =>M2MRuleExpression());
 		}
 
 		public bool M2MReturnStatement()
 		{
-			return TreeNT(260, () =>And(() =>Char('r', 'e', 't', 'u', 'r', 'n')&&S()&&Option(() =>M2MExpressionCommaList())&&Char(';')&&S()));
+			return TreeNT((int)ETrxPegParser.M2MReturnStatement, () =>And(() =>Char('r', 'e', 't', 'u', 'r', 'n')&&S()&&Option(() =>M2MExpressionCommaList())&&Char(';')&&S()));
 		}
 
 		public bool M2MExpressionCommaList()
 		{
-			return TreeNT(261, () =>And(() =>M2MRuleExpression()&&S()&&OptRepeat(() =>And(() =>Char(',')&&S()&&M2MRuleExpression()&&S()))));
+			return TreeNT((int)ETrxPegParser.M2MExpressionCommaList, () =>And(() =>M2MRuleExpression()&&S()&&OptRepeat(() =>And(() =>Char(',')&&S()&&M2MRuleExpression()&&S()))));
 		}
 
 		public bool DeriveExpression()
 		{
 			// "forall" is tried first; otherwise its letters would be read as an identifier that
 			// begins the expression.
-			return TreeNT(270, () =>And(() =>TypeRef()&&S()&&Char('<', '<')&&S()&&(And(() =>ForAllOp()&&S()&&(M2MRuleExpression()))||(M2MRuleExpression()))&&S()));
+			return TreeNT((int)ETrxPegParser.DeriveExpression, () =>And(() =>TypeRef()&&S()&&Char('<', '<')&&S()&&(And(() =>ForAllOp()&&S()&&(M2MRuleExpression()))||(M2MRuleExpression()))&&S()));
 		}
 
 		public bool ForAllOp()
 		{
-			return TreeNT(271, () =>Char('f', 'o', 'r', 'a', 'l', 'l'));
+			return TreeNT((int)ETrxPegParser.ForAllOp, () =>Char('f', 'o', 'r', 'a', 'l', 'l'));
 		}
 
 		#endregion
@@ -413,35 +413,35 @@ namespace Essential.Parser
 		{
 			// Two-character operators come before '<' and '>'; otherwise "<=" would match '<' and
 			// leave '=' unconsumed.
-			return TreeNT(501, () =>Char('=', '=')||Char('!', '=')||Char('<', '=')||Char('>', '=')||Char('<')||Char('>'));
+			return TreeNT((int)ETrxPegParser.RelationalOperator, () =>Char('=', '=')||Char('!', '=')||Char('<', '=')||Char('>', '=')||Char('<')||Char('>'));
 		}
 		public bool BooleanLiteral()
 		{
 			// Not followed by a name character, so "trueCount" is left to DotId.
-			return TreeNT(600, () =>And(() =>(Char('t', 'r', 'u', 'e')||Char('f', 'a', 'l', 's', 'e'))&&Not(() =>In('A','Z','a','z','0','9')||OneOf("_"))));
+			return TreeNT((int)ETrxPegParser.BooleanLiteral, () =>And(() =>(Char('t', 'r', 'u', 'e')||Char('f', 'a', 'l', 's', 'e'))&&Not(() =>In('A','Z','a','z','0','9')||OneOf("_"))));
 		}
 		public bool NumericLiteral()
 		{
 			// An optional sign followed by at least one digit; no fraction or exponent.
-			return TreeNT(601, () =>And(() =>Option(() =>OneOf("+-"))&&PlusRepeat(() =>In('0','9'))));
+			return TreeNT((int)ETrxPegParser.NumericLiteral, () =>And(() =>Option(() =>OneOf("+-"))&&PlusRepeat(() =>In('0','9'))));
 		}
 		public bool Id()
 		{
-			return TreeNT(602, () =>And(() =>(In('A','Z','a','z')||OneOf("_"))&&OptRepeat(() =>In('A','Z','a','z','0','9')||OneOf("_"))));
+			return TreeNT((int)ETrxPegParser.Id, () =>And(() =>(In('A','Z','a','z')||OneOf("_"))&&OptRepeat(() =>In('A','Z','a','z','0','9')||OneOf("_"))));
 		}
 		public bool StringLiteral()
 		{
-			return TreeAST(603, () =>And(() =>Char('\"')&&string_content()&&Char('\"')));
+			return TreeAST((int)ETrxPegParser.StringLiteral, () =>And(() =>Char('\"')&&string_content()&&Char('\"')));
 		}
 		public bool string_content()
 		{
 			// Every character from space upward except '"'; there is no escape, so a string
 			// literal cannot contain a double quote.
-			return TreeNT(604, () =>OptRepeat(() =>In(' ','!','#',(char)65535)));
+			return TreeNT((int)ETrxPegParser.string_content, () =>OptRepeat(() =>In(' ','!','#',(char)65535)));
 		}
 		public bool Null()
 		{
-			return TreeNT(605, () =>And(() =>Char('n', 'u', 'l', 'l')&&Not(() =>In('A','Z','a','z','0','9')||OneOf("_"))));
+			return TreeNT((int)ETrxPegParser.Null, () =>And(() =>Char('n', 'u', 'l', 'l')&&Not(() =>In('A','Z','a','z','0','9')||OneOf("_"))));
 		}
 		public bool S()
 		{
