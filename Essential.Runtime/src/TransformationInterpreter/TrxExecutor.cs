@@ -184,13 +184,13 @@ namespace Essential.Runtime.TransformationInterpreter
 
             // Indexing is safe here because ResolveFormalParameters has already checked the count
             // against the two formal parameters of Clone.
-            var iPar0 = _parameters[0];
-            var iPar1 = _parameters[1];
+            var inDirParam = _parameters[0];
+            var outDirParam = _parameters[1];
 
 
             // drill down parameters
-            var inDir = (iPar0 is string) ? (string)iPar0 : EvaluateExpression(_parameters[0] as Expression) as string;
-            var outDir = (iPar1 is string) ? (string)iPar1 : EvaluateExpression(_parameters[1] as Expression) as string;
+            var inDir = (inDirParam is string) ? (string)inDirParam : EvaluateExpression(_parameters[0] as Expression) as string;
+            var outDir = (outDirParam is string) ? (string)outDirParam : EvaluateExpression(_parameters[1] as Expression) as string;
 
 
             // check parameters
@@ -236,19 +236,19 @@ namespace Essential.Runtime.TransformationInterpreter
             if (!ResolveFormalParameters())
                 return;
 
-            var iPar0 = _parameters[0];
-            var iPar1 = _parameters[1];
+            var inDirParam = _parameters[0];
+            var outDirParam = _parameters[1];
             // Index 2 is safe because the predefined Expand declares three formal parameters and
             // the count was checked beforehand.
-            var iPar2 = _parameters[2];
+            var configParam = _parameters[2];
 
 
             // drill down path parameters
-            var inDir = (iPar0 is string) ? (string)iPar0 : EvaluateExpression(_parameters[0] as Expression) as string;
-            var outDir = (iPar1 is string) ? (string)iPar1 : EvaluateExpression(_parameters[1] as Expression) as string;
+            var inDir = (inDirParam is string) ? (string)inDirParam : EvaluateExpression(_parameters[0] as Expression) as string;
+            var outDir = (outDirParam is string) ? (string)outDirParam : EvaluateExpression(_parameters[1] as Expression) as string;
             // config must already be a model Instance. It is not evaluated the way inDir and
             // outDir are.
-            var config = iPar2 as Instance;
+            var config = configParam as Instance;
 
             
 
@@ -298,7 +298,7 @@ namespace Essential.Runtime.TransformationInterpreter
                     exprText = null;
                 }
 
-                var value = (exprText==null)?string.Empty: exprText.ToString();
+                var value = (exprText==null)?string.Empty: exprText;
 
                 properties.Add(key, value);
             }
